@@ -1,0 +1,832 @@
+namespace Alrelia.SurroundSCM.VSIPAdapter
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Collections.Generic;
+    using System.Collections;
+
+    using Microsoft.VisualStudio;
+    using Microsoft.VisualStudio.Shell;
+    using Microsoft.VisualStudio.Shell.Interop;
+    using Microsoft.VisualStudio.OLE.Interop;
+    using System.Threading;
+
+
+#pragma warning disable CA1506 // Avoid excessive class coupling
+    [Guid("965dac25-0ce4-471a-94e6-74a9859e7e64")]
+    public class SSCMVSIPLockableCachedObject
+    {
+        protected ReaderWriterLock _objectLock = new ReaderWriterLock();
+
+        private SSCMVSIPFileStatus _statusFile = SSCMVSIPFileStatus.VSIP_STATUS_INVALID;
+        private SSCMVSIPControlStatus _statusControl = 0;
+
+        public SSCMVSIPLockableCachedObject()
+        {
+        }
+
+        ~SSCMVSIPLockableCachedObject()
+        {
+            // make sure we lock out other threads.
+            _objectLock.AcquireWriterLock(0);
+
+            // we don't need to unlock it since we are destructed.
+        }
+
+        public SSCMVSIPFileStatus FileStatus
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                try
+                {
+                    return _statusFile;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+                try
+                {
+                    _statusFile = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public SSCMVSIPControlStatus ControlStatus
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                try
+                {
+                    return _statusControl;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+                try
+                {
+                    _statusControl = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+    }
+
+    public class SSCMVSIPCachedSolutionObject : SSCMVSIPLockableCachedObject
+    {
+        public void excludeFile(string file)
+        {
+            string _file = file.ToLower();
+
+            if (!excludedFiles.Contains(_file))
+            {
+                excludedFiles.Add(_file);
+            }
+        }
+
+        public void bindFile(string file)
+        {
+            string _file = file.ToLower();
+
+            excludedFiles.Remove(_file);
+        }
+
+        public bool isFileExcluded(string file)
+        {
+            string _file = file.ToLower();
+
+            return excludedFiles.Contains(_file);
+        }
+
+        public void getExcludedFilesList(ref List<string> files)
+        {
+            files.Clear();
+
+            foreach (string file in excludedFiles)
+            {
+                files.Add(file);
+            }
+        }
+
+        public void clearExcludedFilesList()
+        {
+            excludedFiles.Clear();
+        }
+
+        private string _solutionName = "";
+        private string _solutionFilePath = "";
+        private string _solutionRepoPath = "";
+        private string _solutionBranchName = "";
+        List<string> excludedFiles = new List<string>();
+
+
+        private IVsHierarchy _solutionHierarchy = null;
+
+        public SSCMVSIPCachedSolutionObject()
+        {
+            excludedFiles.Clear();
+        }
+
+        public string SolutionName
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                try
+                {
+                    return _solutionName;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+
+                try
+                {
+                    _solutionName = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public string SolutionFilePath
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return _solutionFilePath;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+           
+                try
+                {
+                    _solutionFilePath = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+
+        public string SolutionRepoPath
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+               
+                try
+                {
+                    return _solutionRepoPath;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+                
+                try
+                {
+                    _solutionRepoPath = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public string SolutionBranchName
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return _solutionBranchName;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+
+                try
+                {
+                    _solutionBranchName = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public IVsHierarchy SolutionHierarchy
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+               
+                try
+                {
+                    return _solutionHierarchy;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+
+                try
+                {
+                    _solutionHierarchy = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+    }
+
+
+    public class SSCMVSIPCachedProjectObject : SSCMVSIPLockableCachedObject
+    {
+
+        public SSCMVSIPCachedProjectObject()
+        {
+            _projectFileObjects = new SSCMVSIPLockableHashtable();
+        }
+
+        public int AddFileToProject(string filename, SSCMVSIPFileStatus statusFile, SSCMVSIPControlStatus statusControl)
+        {
+            if (_projectFileObjects.ContainsKey(filename))
+            {
+                return VSConstants.E_FAIL;
+            }
+
+            SSCMVSIPLockableCachedObject newCachedFile = new SSCMVSIPLockableCachedObject();
+
+            if (newCachedFile != null)
+            {
+                newCachedFile.FileStatus = statusFile;
+                newCachedFile.ControlStatus = statusControl;
+                _projectFileObjects.Add(filename, newCachedFile);
+            }
+            else
+            {
+                return VSConstants.E_FAIL;
+            }
+
+            return VSConstants.S_OK;
+        }
+
+        public void ClearFileCache()
+        {
+            _projectFileObjects.Clear();
+        }
+
+        public SSCMVSIPLockableCachedObject GetFileObjectByFilename(String filename)
+        {
+            if (!_projectFileObjects.ContainsKey(filename))
+            {
+                return null;
+            }
+
+            return _projectFileObjects[filename] as SSCMVSIPLockableCachedObject;
+        }
+
+        public SSCMVSIPFileStatus GetFileStatusForFile(String filename)
+        {
+            if (filename.EndsWith(".MySCMServerInfo"))
+            {
+                return SSCMVSIPFileStatus.VSIP_STATUS_EXCLUDED;
+            }
+
+            if (!_projectFileObjects.ContainsKey(filename))
+            {
+                return SSCMVSIPFileStatus.VSIP_STATUS_INVALID;
+            }
+
+            SSCMVSIPLockableCachedObject fileObject = _projectFileObjects[filename] as SSCMVSIPLockableCachedObject;
+
+            if (fileObject != null)
+            {
+                return fileObject.FileStatus;
+            }
+
+            return SSCMVSIPFileStatus.VSIP_STATUS_INVALID;
+        }
+
+        public SSCMVSIPControlStatus GetControlStatusForFile(String filename)
+        {
+            if (filename.EndsWith(".MySCMServerInfo"))
+            {
+                return SSCMVSIPControlStatus.scsExcluded;
+            }
+
+            if (!_projectFileObjects.ContainsKey(filename))
+            {
+                return SSCMVSIPControlStatus.scsUncontrolled;
+            }
+
+            SSCMVSIPLockableCachedObject fileObject = _projectFileObjects[filename] as SSCMVSIPLockableCachedObject;
+
+            if (fileObject != null)
+            {
+                return fileObject.ControlStatus;
+            }
+
+            return SSCMVSIPControlStatus.scsUncontrolled;
+        }
+
+        public string ProjectName
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+               
+                try
+                {
+                    return _projectName;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+                
+                try
+                {
+                    _projectName = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public string ProjectFilePath
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return _projectFilePath;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+               
+                try
+                {
+                    _projectFilePath = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public string ProjectRepoPath
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return _projectRepoPath;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+                
+                try
+                {
+                    _projectRepoPath = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public string ProjectBranchName
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return _projectBranchName;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+               
+                try
+                {
+                    _projectBranchName = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public bool IsWebProject
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+               
+                try
+                {
+                    return _isWebProject;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+               
+                try
+                {
+                    _isWebProject = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public bool IsLocalWebProject
+        {
+            get
+            {
+                _objectLock.AcquireReaderLock(-1);
+               
+                try
+                {
+                    return _isLocalWebProject;
+                }
+                finally
+                {
+                    _objectLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _objectLock.AcquireWriterLock(-1);
+               
+                try
+                {
+                    _isLocalWebProject = value;
+                }
+                finally
+                {
+                    _objectLock.ReleaseWriterLock();
+                }
+            }
+        }
+
+        public SSCMVSIPLockableHashtable ProjectFileObjects
+        {
+            get
+            {
+                return _projectFileObjects;
+            }
+        }
+
+        private bool _isWebProject = false;
+        private bool _isLocalWebProject = false;
+        private String _projectName = "";
+        private String _projectFilePath = "";
+        private String _projectRepoPath = "";
+        private String _projectBranchName = "";
+        private SSCMVSIPLockableHashtable _projectFileObjects;
+    }
+
+    public class SSCMVSIPLockableHashtable : Hashtable
+    {
+        private ReaderWriterLock _hashtableLock = new ReaderWriterLock();
+        private ReaderWriterLock _getsetValueLock = new ReaderWriterLock();
+
+        public SSCMVSIPLockableHashtable()
+        {
+        }
+
+        ~SSCMVSIPLockableHashtable()
+        {
+            // make sure we lock out other threads.
+            _hashtableLock.AcquireWriterLock(0);
+
+            // we don't need to unlock it since we are destructed.
+        }
+
+        public override void Add(Object key, Object value)
+        {
+            _hashtableLock.AcquireWriterLock(-1);
+            
+            try
+            {
+                base.Add(key, value);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseWriterLock();
+            }
+        }
+
+        public override void Clear()
+        {
+            _hashtableLock.AcquireWriterLock(-1);
+            
+            try
+            {
+                base.Clear();
+            }
+            finally
+            {
+                _hashtableLock.ReleaseWriterLock();
+            }
+        }
+
+        public override Object this[Object key]
+        {
+            get
+            {
+                _hashtableLock.AcquireReaderLock(-1);
+                _getsetValueLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return base[key];
+                }
+                finally
+                {
+                    _getsetValueLock.ReleaseReaderLock();
+                    _hashtableLock.ReleaseReaderLock();
+                }
+            }
+
+            set
+            {
+                _hashtableLock.AcquireReaderLock(-1);
+                _getsetValueLock.AcquireWriterLock(-1);
+
+                try
+                {
+                    base[key] = value;
+                }
+                finally
+                {
+                    _getsetValueLock.ReleaseWriterLock();
+                    _hashtableLock.ReleaseReaderLock();
+                }
+            }
+        }
+
+        public override Object Clone()
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+            
+            try
+            {
+                return base.Clone();
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override bool ContainsKey(Object key)
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+            
+            try
+            {
+                return base.ContainsKey(key);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override bool ContainsValue(Object value)
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+            
+            try
+            {
+                return base.ContainsValue(value);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override bool Contains(Object key)
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+           
+            try
+            {
+                return base.Contains(key);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override void CopyTo(Array array, int arrayIndex)
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+            
+            try
+            {
+                base.CopyTo(array, arrayIndex);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override System.Collections.ICollection Keys
+        {
+            get
+            {
+                _hashtableLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return base.Keys;
+                }
+                finally
+                {
+                    _hashtableLock.ReleaseReaderLock();
+                }
+            }
+        }
+
+        public override System.Collections.ICollection Values
+        {
+            get
+            {
+                _hashtableLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return base.Values;
+                }
+                finally
+                {
+                    _hashtableLock.ReleaseReaderLock();
+                }
+            }
+        }
+
+        public override int Count
+        {
+            get
+            {
+                _hashtableLock.AcquireReaderLock(-1);
+                
+                try
+                {
+                    return base.Count;
+                }
+                finally
+                {
+                    _hashtableLock.ReleaseReaderLock();
+                }
+            }
+        }
+
+        public override IDictionaryEnumerator GetEnumerator()
+        {
+            _hashtableLock.AcquireReaderLock(-1);
+            
+            try
+            {
+                return base.GetEnumerator();
+            }
+            finally
+            {
+                _hashtableLock.ReleaseReaderLock();
+            }
+        }
+
+        public override void Remove(Object key)
+        {
+            _hashtableLock.AcquireWriterLock(-1);
+            
+            try
+            {
+                base.Remove(key);
+            }
+            finally
+            {
+                _hashtableLock.ReleaseWriterLock();
+            }
+        }
+
+    }
+#pragma warning restore CA1506 // Avoid excessive class coupling
+
+}

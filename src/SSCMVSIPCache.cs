@@ -1392,7 +1392,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     }
 					else
 					{
-						List<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true, out bFile);
+						IList<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true, out bFile);
 						if(files.Count > 0)
 						{
 							selectedNodeIsProject = true;
@@ -1728,7 +1728,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 	                    }
 						else
 						{
-							List<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true);
+							IList<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true);
 							if(files.Count > 0)
 							{
 								bFile = true;
@@ -1837,7 +1837,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     }
 					else
 					{
-                        List<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true);
+                        IList<string> files = this._providerService.Provider.GetNodeFiles(node.pHier, node.itemid, true);
 						if(files.Count > 0)
 						{
                             selectedNodeIsProject = true;

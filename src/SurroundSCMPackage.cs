@@ -135,7 +135,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public bool IsMainThread()
         {
-            return Thread.CurrentThread.GetApartmentState() == ApartmentState.STA && !Thread.CurrentThread.IsThreadPoolThread;
+            return System.Threading.Thread.CurrentThread.GetApartmentState() == ApartmentState.STA && !System.Threading.Thread.CurrentThread.IsThreadPoolThread;
         }
         public ToolWindowPane FindPendingChangesToolWindow()
         {
@@ -325,7 +325,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     // find the associated projects for refresh
                     foreach (string file in filesToRefresh)
                     {
-                        List<VSITEMSELECTION> relatedControlledProjects = providerService.GetControlledProjectsContainingFile(file);
+                        IList<VSITEMSELECTION> relatedControlledProjects = providerService.GetControlledProjectsContainingFile(file);
                         foreach (VSITEMSELECTION relatedProject in relatedControlledProjects)
                         {
                             nodesToRefresh.Add(relatedProject);
@@ -842,7 +842,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         IVsUIHierarchy pUIHier = pHier as IVsUIHierarchy;
                         uint curr_itemid = project.itemid;
                         Guid critera = typeof(VSConstants.VSStd2KCmdID).GUID;
-                        pUIHier.ExecCommand(curr_itemid, ref critera, (uint)VSConstants.VSStd2KCmdID.REFRESH, 0, IntPtr.Zero, IntPtr.Zero);
+                        pUIHier.ExecCommand(curr_itemid, ref critera, (uint)VSConstants.VSStd2KCmdID.SLNREFRESH, 0, IntPtr.Zero, IntPtr.Zero);
                     }
                 }
             }
@@ -3571,7 +3571,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 EnvDTE.Window window = dte.MainWindow;
                 if (window != null)
                 {
-                    returnPtr = new IntPtr(window.HWnd);
+                    returnPtr = window.HWnd;
                 }
             }
             return returnPtr;

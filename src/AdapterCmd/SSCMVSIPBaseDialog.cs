@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 
-using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Shell.Interop; using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -13,7 +13,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
     using Microsoft.VisualStudio.Shell.Interop;
     using Aga.Controls;
     using Aga.Controls.Tree;
-    using Alrelia.SurroundSCM.VSIPAdapter.Commands;
+
 
     /// <summary>
     /// Summary description for SSCMVSIPUpdatePendingChangesThread.

@@ -26,7 +26,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             try
             {
-                Microsoft.VisualStudio.Shell.ImageList tempImageList = Microsoft.VisualStudio.Shell.PackageUtilities.GetImageList(imageListHandle);
+                System.Windows.Forms.ImageList tempImageList = Microsoft.VisualStudio.Shell.PackageUtilities.GetImageList(imageListHandle);
 
                 foreach (System.Drawing.Image image in tempImageList.Images)
                 {

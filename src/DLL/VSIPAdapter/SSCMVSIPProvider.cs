@@ -1223,7 +1223,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 {
                                     if ((rgfQueryEdit & (uint)tagVSQueryEditFlags.QEF_SilentMode) != 0)
                                     {
-                                        sscmMoreInfo = (uint)tagVSQueryEditResultFlags.QER_ReadOnlyNotUnderScc | (uint)tagVSQueryEditResultFlags.QER_SilentCheckoutRequired;
+                                        sscmMoreInfo = (uint)tagVSQueryEditResultFlags.QER_ReadOnlyNotUnderScc | (uint)tagVSQueryEditResultFlags.QER_NoisyCheckoutRequired;
                                         break;
                                     }
 
@@ -1238,7 +1238,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                         }
                                         else
                                         {
-                                            sscmMoreInfo = (uint)tagVSQueryEditResultFlags.QER_ReadOnlyNotUnderScc | (uint)tagVSQueryEditResultFlags.QER_SilentCheckoutRequired;
+                                            sscmMoreInfo = (uint)tagVSQueryEditResultFlags.QER_ReadOnlyNotUnderScc | (uint)tagVSQueryEditResultFlags.QER_NoisyCheckoutRequired;
                                             sscmVerdict = (uint)tagVSQueryEditResult.QER_EditNotOK;
                                         }
                                         break;
@@ -1378,7 +1378,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             catch (Exception)
             {
                 pfEditVerdict = (uint)tagVSQueryEditResult.QER_NoEdit_UserCanceled;
-                prgfMoreInfo = (uint)tagVSQueryEditResultFlags.QER_SilentCheckoutRequired;
+                prgfMoreInfo = (uint)tagVSQueryEditResultFlags.QER_NoisyCheckoutRequired;
             }
   
             return VSConstants.S_OK;
@@ -2317,11 +2317,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// <param name="BaseIndex">index base on total of the number of common glyphs</param>
         /// <param name="pdwImageListHandle">new modified image handle</param>
         /// <returns>0 if success</returns>
-        public int GetCustomGlyphList([In] uint BaseIndex, out uint pdwImageListHandle)
+        public int GetCustomGlyphList([In] uint BaseIndex, out IntPtr pdwImageListHandle)
         {
             // get the custom list from the provider which holds them
             System.Windows.Forms.ImageList imageList = SSCMVSIPGlyphManager.GetImageList();
-            pdwImageListHandle = (uint)(int)imageList.Handle;
+            pdwImageListHandle = imageList.Handle;
 
             // set the custom base index to be copied into the preexisting ID mapping
             // the index base begins with the total count of the common glyphs

@@ -597,7 +597,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                   foreach (string childPath in item.ChildFiles) {
                      if ((new FileInfo(childPath)).Exists) {
                         // Child items not under source control are added, the rest are checked in
-                        if (_provider.ProviderService.SolutionCache.GetControlStatusForFile(childPath) == EnvDTE.vsCMFileControl.vsCMFileControlNotUnderControl) {
+                        if (_provider.ProviderService.SolutionCache.GetControlStatusForFile(childPath) == SSCMVSIPControlStatus.scsUncontrolled) {
                            projectVersionList.Add(childPath);
                         }
                         else {

@@ -55,7 +55,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
     [ProvideService(typeof(SSCMVSIPProviderService),
         ServiceName = "Surround SCM Integration",
         IsAsyncQueryable = true)]
-    [ProvideSSCMVSIPProvider("Surround SCM Integration Provider", "ProviderTitle")]
+    [ProvideSourceControlProvider("Surround SCM Integration Provider", "ProviderTitle", "965dac25-0ce4-471a-94e6-74a9859e7e64", "965dac25-0ce4-471a-94e6-74a9859e7e64", "965dac25-0ce4-471a-94e6-74a9859e7e64")]
 
     // need to tell visual studio to load this package when SSCM options are accessed
     [ProvideAutoLoad("965dac25-0ce4-471a-94e6-74a9859e7e64", PackageAutoLoadFlags.BackgroundLoad)]
@@ -872,7 +872,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             try
             {
-                if (providerService.SolutionCache.ConnectionStatus == SSCMVSIPConnectionStatus.offline)
+                if (providerService.SolutionCache.ConnectionStatus == SSCMVSIPConnectionStatus.workingDisconnected)
                 {
                     // switch all read only being solution explorer selection to writable
                     foreach (string path in filesToCheckOut)
@@ -1582,7 +1582,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
         }
 
-        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, string strStatus, string strBranch, string strRepository)
+        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, out string strStatus, out string strBranch, out string strRepository)
         {
             try
             {
@@ -1590,7 +1590,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
             catch (Exception exception)
             {
-                HandleException(exception);
+                strStatus = strBranch = strRepository = string.Empty; HandleException(exception);
             }
         }
 
@@ -2088,7 +2088,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 }
             }
 
-            SSCMVSIPDataStreamReaderWriter streamWriter = new SSCMVSIPDataStreamReaderWriter(pOptionsStream);
+            Microsoft.Internal.VisualStudio.Shell.DataStreamFromComStream streamWriter = new Microsoft.Internal.VisualStudio.Shell.DataStreamFromComStream(pOptionsStream);
             using (BinaryWriter writer = new BinaryWriter(streamWriter, Encoding.UTF8, true))
             {
                 writer.Write(offlineProjects.Count);
@@ -2115,7 +2115,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             [In] IStream pOptionsStream,
             [In] string pszKey)
         {
-            SSCMVSIPDataStreamReaderWriter streamReader = new SSCMVSIPDataStreamReaderWriter(pOptionsStream);
+            Microsoft.Internal.VisualStudio.Shell.DataStreamFromComStream streamReader = new Microsoft.Internal.VisualStudio.Shell.DataStreamFromComStream(pOptionsStream);
 
             Hashtable offlineProjects = new Hashtable();
             if (streamReader.Length > 0)

@@ -28,7 +28,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			{
 				if ( _mode.Equals( "Name" ) )
 				{
-					if ( nn1.Type != SSCMVSIPTreeNodeType.NODE_TREE && nn2.Type != SSCMVSIPTreeNodeType.NODE_TREE )
+					if ( nn1.Type != SSCMVSIPNode.NodeType.Folder && nn2.Type != SSCMVSIPNode.NodeType.Folder )
 						compareResult = string.Compare( nn1.Text, nn2.Text );
 				}
 				else if ( _mode.Equals( "Change Type" ) )

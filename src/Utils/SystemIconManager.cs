@@ -105,4 +105,22 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         #endregion
     }
+
+    /// <summary>
+    /// Win32 constants for Shell32.SHGetFileInfo.
+    /// </summary>
+    public static class Const
+    {
+        // SHGetFileInfo flags
+        public const uint SHGFI_ICON = 0x100;
+        public const uint SHGFI_LARGEICON = 0x0;
+        public const uint SHGFI_SMALLICON = 0x1;
+        public const uint SHGFI_OPENICON = 0x2;
+        public const uint SHGFI_USEFILEATTRIBUTES = 0x10;
+        public const uint SHGFI_LINKOVERLAY = 0x8000;
+
+        // file attributes
+        public const uint FILE_ATTRIBUTE_DIRECTORY = 0x10;
+        public const uint FILE_ATTRIBUTE_NORMAL = 0x80;
+    }
 }

@@ -1681,14 +1681,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         // bulk file deletion with delete dialog display
                         if (!isFileExcluded(rgpszMkDocuments[i]) && _solutionCache.GetControlStatusForFileInProject(projectHierarchy, rgpszMkDocuments[i]) != SSCMVSIPControlStatus.scsUncontrolled)
                         {
-                            if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.YesAll))
+                            if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.YesAll))
                             {
                                 fileList.Add(rgpszMkDocuments[i]);
                             }
-                            else if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.No)
-                                  || _bulkOperation_PromptResult.Equals((int)SSCMButtonValue.Cancel))
+                            else if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.No)
+                                  || _bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.Cancel))
                             {
-                                if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.Cancel))
+                                if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.Cancel))
                                 {
                                     pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                                 }
@@ -1711,7 +1711,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                     _bulkOperation_PromptResult = (int)warningDialog.ShowMessageBox();
                                 }
 
-                                if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.Yes) || _bulkOperation_PromptResult.Equals((int)SSCMButtonValue.YesAll))
+                                if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.Yes) || _bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.YesAll))
                                 {
                                     fileList.Add(rgpszMkDocuments[i]);
                                 }
@@ -1719,7 +1719,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 {
                                     // set the controlling parameters for how to handle
                                     // situation in after remove function IE: user choice
-                                    if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.Cancel))
+                                    if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.Cancel))
                                     {
                                         pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                                     }
@@ -1728,7 +1728,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                     if (rgResults != null)
                                     {
                                         rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
-                                        if (_bulkOperation_PromptResult.Equals((int)SSCMButtonValue.No) || _bulkOperation_PromptResult.Equals((int)SSCMButtonValue.Cancel))
+                                        if (_bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.No) || _bulkOperation_PromptResult.Equals((int)SSCMMessageBoxResult.Cancel))
                                         {
                                             for (int j = i + 1; j < cFiles; j++)
                                             {

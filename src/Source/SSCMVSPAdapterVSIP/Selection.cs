@@ -270,14 +270,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				_cmdItemLaunchSurround.Visible = true;
 				_cmdItemPendingChangesToolWin.Visible = true;
 
-				if (!_provider.IsThereASolution() || _provider.ProviderService.SolutionCache.ConnectionStatus == Alrelia.API.SurroundSCM.ConnectionStatus.Disconnected)
+				if (!_provider.IsThereASolution() || _provider.ProviderService.SolutionCache.ConnectionStatus == SSCMVSIPConnectionStatus.workingDisconnected)
 				{
 					if (!_provider.IsThereASolution())
 					{
 						_cmdItemBindUnbindSettings.Visible = false;
 					}
 
-					if (_provider.ProviderService.SolutionCache.ConnectionStatus == Alrelia.API.SurroundSCM.ConnectionStatus.Disconnected)
+					if (_provider.ProviderService.SolutionCache.ConnectionStatus == SSCMVSIPConnectionStatus.workingDisconnected)
 					{
 						_cmdItemCheckOut.Visible = true;
 					}

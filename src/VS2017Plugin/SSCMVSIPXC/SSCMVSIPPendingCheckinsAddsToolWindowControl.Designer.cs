@@ -214,7 +214,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         // 
         // treeColumn2
         // 
-        this.treeColumn2.Header = "Change type";
+        this.treeColumn2.Header = "Change Type";
         this.treeColumn2.SortOrder = System.Windows.Forms.SortOrder.None;
         this.treeColumn2.TooltipText = null;
         this.treeColumn2.Width = 150;

@@ -477,7 +477,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
             if (node.CheckState == CheckState.Unchecked)
                return true;
 
-            if (node.Type == SSCMVSIPNode.NodeType.Folder || node.Type == SSCMVSIPNode.NodeType.Project) {
+            if (node.Type == SSCMVSIPNode.NodeType.Folder || node.Type == SSCMVSIPNode.NodeType.Root) {
                result = DoesParentHaveUnCheckedChildren(node);
             }
 
@@ -919,7 +919,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                SSCMVSIPNode root = (_model.InnerModel as TreeModel).Nodes[0] as SSCMVSIPNode;
                if (root != null) {
                   foreach (SSCMVSIPNode node in root.Nodes) {
-                     if (node.Type == SSCMVSIPNode.NodeType.Project && node.Path.Equals(projectRoot) && node.Text.Equals(projectText)) {
+                     if (node.Type == SSCMVSIPNode.NodeType.Root && node.Path.Equals(projectRoot) && node.Text.Equals(projectText)) {
                         projectNode = node;
                      }
                   }

@@ -843,7 +843,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
         }
 
         protected override void Dispose(bool disposing) {
-            _listView.Clear();
+            if (disposing) _listView.Clear();
             if (disposing && (components != null))
                 components.Dispose();
             base.Dispose(disposing);

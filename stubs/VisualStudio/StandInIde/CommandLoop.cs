@@ -27,7 +27,7 @@ save [<file> ...]          save documents (query-save); none: all dirty document
 add <file> [<text>]        add a new file to a project
 rename <file> <new name>   rename a file
 remove <file> ...          remove files
-glyphs                     glyphs and tooltips of every node
+glyphs                     glyphs of every node, tooltips of the project nodes
 windows                    list the window frames
 window <n> show|hide       show or hide a frame
 output                     print the output panes
@@ -194,7 +194,6 @@ quit                       close the solution and exit";
                         return true;
                     default: throw new CommandException("unknown command " + verb + " (try help)");
                 }
-                ide.RunDeferred();
                 Out.WriteLine("ok");
             }
             catch (CommandException e)
@@ -205,7 +204,6 @@ quit                       close the solution and exit";
             {
                 Out.WriteLine("error: " + StandInIde.Describe(e));
             }
-            ide.RunDeferred();
             Out.Flush();
             return true;
         }
@@ -342,7 +340,9 @@ quit                       close the solution and exit";
         private void Glyphs()
         {
             SolutionDir.ToString();
-            Out.WriteLine(Path.GetFileName(ide.Solution.SlnPath) + "  " + GlyphName(Convert.ToInt32(ide.Solution.StateIcon ?? 0)) + "  tip=\"" + Tip(ide.Solution, VSConstants.VSITEMID_ROOT) + "\"");
+            // As Solution Explorer: the SCC tooltip is asked only for the nodes of project hierarchies; the solution
+            // node shows its StateIconIndex glyph and no tip.
+            Out.WriteLine(Path.GetFileName(ide.Solution.SlnPath) + "  " + GlyphName(Convert.ToInt32(ide.Solution.StateIcon ?? 0)));
             foreach (Project project in ide.Solution.Projects)
             {
                 foreach (Item item in project.Items())

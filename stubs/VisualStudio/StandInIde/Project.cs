@@ -321,26 +321,15 @@ namespace VisualStudioStandIn
             return VSConstants.S_OK;
         }
 
-        // Stores the strings (into the .sln at once), then has the SCC manager register or unregister the project.
+        // As Visual Studio's project systems (MPF ProjectNode) do: only stores the strings (into the .sln at once). The
+        // project registers with the SCC manager when it is loaded with a stored location (sequence B, CreateProject),
+        // not here: the caller is the provider, which binds the project itself. A bound project counts as registered,
+        // so that closing it unregisters it.
         public int SetSccLocation(string pszSccProjectName, string pszSccAuxPath, string pszSccLocalPath, string pszSccProvider)
         {
             SccLocation = new[] { pszSccProjectName ?? "", pszSccAuxPath ?? "", pszSccLocalPath ?? "", pszSccProvider ?? "" };
             ide.Persistence.WriteSccLocation(this);
-            // Not from inside this call: the package calls SetSccLocation while it enumerates its project cache
-            // (SSCMVSIPCache.AddSolutionToSurround), and RegisterSccProject re-caches the project, which would break
-            // that enumeration ("Collection was modified"). The SCC manager is told once the call has returned.
-            bool bound = IsBound;
-            ide.Defer(() =>
-            {
-                if (bound)
-                {
-                    ide.Scc.RegisterProject(this);
-                }
-                else
-                {
-                    ide.Scc.UnregisterProject(this);
-                }
-            });
+            Registered = IsBound;
             return VSConstants.S_OK;
         }
     }

@@ -183,27 +183,6 @@ namespace VisualStudioStandIn
             return frame;
         }
 
-        // ---- work that follows a call from the package, done once that call has returned ----
-
-        private readonly List<Action> deferred = new List<Action>();
-
-        // Runs at the end of the current IDE command, or from the message loop when no command runs.
-        internal void Defer(Action action)
-        {
-            deferred.Add(action);
-            mainForm.BeginInvoke(new Action(RunDeferred));
-        }
-
-        internal void RunDeferred()
-        {
-            while (deferred.Count > 0)
-            {
-                Action action = deferred[0];
-                deferred.RemoveAt(0);
-                action();
-            }
-        }
-
         // ---- calls into the package inside a sequence: an exception is reported and the sequence goes on ----
 
         internal bool Try(string call, Action action)
@@ -263,6 +242,8 @@ namespace VisualStudioStandIn
                 Persistence.ReadSolutionProps(PersistProps);
             }
             Persistence.ReadSccLocations(Solution.Projects);
+            // Each project, as it loads with a stored SCC location, registers with the SCC manager (as MPF's ProjectNode
+            // does), before the open events; SetSccLocation never registers.
             foreach (Project project in Solution.Projects)
             {
                 if (project.IsBound)

@@ -1,0 +1,95 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
+{
+    /// <summary>
+    /// J1 activation, J2 command-line builds, J3 add to Surround SCM, J30 the output pane.
+    /// </summary>
+    public class ActivationAndAddTests
+    {
+        [Fact]
+        public void StartedInProcessTheIdeLoadsThePackageAsTheActiveProvider()
+        {
+            Demo demo = new Demo();
+            StringWriter output = new StringWriter();
+            int result = -1;
+            Thread ui = new Thread(() =>
+            {
+                System.Environment.SetEnvironmentVariable("SSCM_REPO_ROOT", demo.Repository);
+                result = VisualStudioStandIn.StandInIde.Run(new[] { demo.Folder }, new StringReader("status 0x116\nquit\n"), output);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(120000), output.ToString());
+
+            Assert.Equal(0, result);
+            Assert.True(!output.ToString().Contains("error"), output.ToString());
+            Assert.Contains(output.ToString().Split('\n'), line => line.Contains("278") && line.Contains(" visible") && line.Contains(" enabled"));
+        }
+
+        [Fact]
+        public void ActiveProviderShowsItsCommandsAndSwitchingItOffHidesThem()
+        {
+            Demo demo = new Demo();
+            using (Ide ide = demo.Start())
+            {
+                Assert.Contains(ide.Run("status 0x119"), line => line.Contains(" visible"));
+                Assert.Contains(ide.Run("status 0x12B"), line => line.Contains(" visible"));
+
+                ide.Run("scc off");
+
+                Assert.All(ide.Run("status").Where(line => line.Contains(" main")),
+                    line => Assert.Contains("invisible", line));
+            }
+        }
+
+        [Fact]
+        public void CommandLineBuildLeavesThePackagePassive()
+        {
+            Demo demo = new Demo();
+            using (Ide ide = demo.Start("/build"))
+            {
+                Assert.DoesNotContain(ide.Run("status 0x116"), line => line.Contains(" visible"));
+                Assert.DoesNotContain(ide.Output(), line => line.Contains("Connect"));
+            }
+        }
+
+        [Fact]
+        public void AddSolutionPutsEveryFileInTheRepositoryAndMarksThemCheckedIn()
+        {
+            Demo demo = new Demo();
+            using (Ide ide = demo.Start())
+            {
+                ide.Run("select .");
+                ide.Run("cmd AddSolution");
+
+                Assert.Contains("Checked in", ide.Glyph("ProjA/A.cs"));
+                Assert.Contains("STATEICON_CHECKEDIN", ide.Glyph("ProjB/B.cs"));
+                var output = ide.Output();
+                Assert.Contains(output, line => line.StartsWith("Connect | OK |"));
+                Assert.Contains(output, line => line.StartsWith("Add | OK |") && line.EndsWith(@"ProjA\Sub\S.cs."));
+                Assert.Contains(output, line => line.StartsWith("Add solution to Surround | OK |"));
+                Assert.True(demo.IsReadOnly("ProjA/A.cs"));
+            }
+            Assert.Contains("SurroundSCMIntegrationSolutionIsControlled = True", File.ReadAllText(demo.PathOf("Demo.sln")));
+        }
+
+        [Fact]
+        public void AddProjectAddsOnlyThatProject()
+        {
+            Demo demo = new Demo();
+            using (Ide ide = demo.Start())
+            {
+                ide.Run("select ProjB");
+                ide.Run("cmd AddProject");
+
+                Assert.Contains("Checked in", ide.Glyph("ProjB/B.cs"));
+                Assert.DoesNotContain("Checked in", ide.Glyph("ProjA/A.cs"));
+                Assert.Contains(ide.Output(), line => line.StartsWith("Add project to Surround | OK"));
+            }
+        }
+    }
+}

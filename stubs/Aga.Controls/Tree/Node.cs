@@ -142,10 +142,15 @@ namespace Aga.Controls.Tree
             }
         }
 
+        // A node already in this collection is not added twice (the dialogs add a project's node once per file).
         protected override void InsertItem(int index, Node item)
         {
             lock (this)
             {
+                if (ContainsReference(item))
+                {
+                    return;
+                }
                 base.InsertItem(index, item);
                 Attach(item);
             }

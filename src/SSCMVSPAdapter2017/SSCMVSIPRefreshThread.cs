@@ -9,7 +9,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
     /// The background version of SSCMVSIPCache.ExecRefresh, used when UserOptions.PerformBackground is
     /// set. The server is queried on the worker thread; glyphs and the pending changes window are
     /// updated when the run has completed, on the thread that queued it. Requests that arrive while a
-    /// refresh runs are merged into the next run.
+    /// refresh runs are merged into the next run. While a refresh is in flight, closing the solution
+    /// is vetoed as during the other native calls (SSCMVSIPSolutionCloseManager).
     /// </summary>
     public class SSCMVSIPRefreshThread : SSCMVSIPQueuedBackgroundThread
     {
@@ -23,11 +24,17 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         private bool _pendingWholeView = false;
         private List<string> _pendingFiles = new List<string>();
         private List<VSITEMSELECTION> _pendingNodes = new List<VSITEMSELECTION>();
+
+        // a refresh is in flight (from its first request until its results are shown): the solution
+        // must not close under it, as during any other native call
+        private SSCMVSIPProviderService _service;
+        private bool _blockingClose = false;
         #endregion
 
         public SSCMVSIPRefreshThread(SSCMVSIPCache cache)
         {
             _cache = cache;
+            _service = Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(SSCMVSIPProviderService)) as SSCMVSIPProviderService;
         }
 
         #region Public Members
@@ -117,6 +124,21 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 _cache.LogException(exception);
             }
 
+            bool release;
+            lock (_pendingLock)
+            {
+                // a request that came in meanwhile runs next and keeps the block
+                release = _blockingClose && !_pending;
+                if (release)
+                {
+                    _blockingClose = false;
+                }
+            }
+            if (release && _service != null)
+            {
+                _service.ReleaseSolutionCloseBlocking();
+            }
+
             base.OnRunWorkerCompleted(e);
         }
 
@@ -129,10 +151,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         private void QueueRefresh(List<string> filesToRefresh, IList<VSITEMSELECTION> selectedNodes, bool wholeView)
         {
             bool firstRequest;
+            bool startBlocking;
             lock (_pendingLock)
             {
                 firstRequest = !_pending;
                 _pending = true;
+                startBlocking = !_blockingClose;
+                _blockingClose = true;
                 if (filesToRefresh == null || filesToRefresh.Count == 0)
                 {
                     _pendingQueryAll = true;
@@ -148,6 +173,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 _pendingWholeView = _pendingWholeView || wholeView;
             }
 
+            if (startBlocking && _service != null)
+            {
+                _service.StartBlockingSolutionClose();
+            }
             if (firstRequest)
             {
                 _cache.ExecShowRefreshStartedMessage();

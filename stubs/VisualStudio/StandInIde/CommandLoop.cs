@@ -34,7 +34,7 @@ output                     print the output panes
 options                    show the options page
 scc off|on                 switch the source-control provider off or on
 dialogs                    list open modal dialogs
-click <button text>        click a button of the topmost modal dialog
+click <button text>        click a button (or a list row) of the topmost modal dialog
 wait <ms>                  let the message loop run
 help                       this list
 quit                       close the solution and exit";
@@ -434,6 +434,13 @@ quit                       close the solution and exit";
                     {
                         Out.WriteLine("  textbox " + box.Name + " \"" + box.Text.Replace("\r", "").Replace("\n", "\\n") + "\"");
                     }
+                    else if (control is ListView list && control.Visible)
+                    {
+                        foreach (ListViewItem row in list.Items)
+                        {
+                            Out.WriteLine("  row \"" + string.Join(" | ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text)) + "\"" + (row.Selected ? " selected" : ""));
+                        }
+                    }
                 }
             }
             Out.WriteLine(forms.Count + " dialog(s)");
@@ -454,8 +461,18 @@ quit                       close the solution and exit";
         private void Click(string text)
         {
             Form form = ModalForms().LastOrDefault() ?? throw new CommandException("no dialog is open");
-            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && string.Equals(b.Text.Replace("&", ""), text, StringComparison.OrdinalIgnoreCase))
-                ?? throw new CommandException("no button \"" + text + "\" on \"" + form.Text + "\"");
+            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && string.Equals(b.Text.Replace("&", ""), text, StringComparison.OrdinalIgnoreCase));
+            // A list row is clicked by its first column: it becomes the only selected row.
+            ListViewItem row = button != null ? null : All(form).OfType<ListView>().Where(l => l.Visible).SelectMany(l => l.Items.Cast<ListViewItem>()).FirstOrDefault(r => string.Equals(r.Text, text, StringComparison.OrdinalIgnoreCase));
+            if (row != null)
+            {
+                row.ListView.SelectedItems.Clear();
+                row.Selected = true;
+                row.Focused = true;
+                Out.WriteLine("clicked row \"" + text + "\" on \"" + form.Text + "\"");
+                return;
+            }
+            button = button ?? throw new CommandException("no button or row \"" + text + "\" on \"" + form.Text + "\"");
             if (button is Button b)
             {
                 b.PerformClick();

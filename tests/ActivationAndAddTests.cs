@@ -86,9 +86,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("select ProjB");
                 ide.Run("cmd AddProject");
 
-                Assert.Contains("Checked in", ide.Glyph("ProjB/B.cs"));
-                Assert.DoesNotContain("Checked in", ide.Glyph("ProjA/A.cs"));
                 Assert.Contains(ide.Output(), line => line.StartsWith("Add project to Surround | OK"));
+                Assert.Single(Directory.GetDirectories(demo.Repository, "B.cs,v", SearchOption.AllDirectories));
+                Assert.Empty(Directory.GetDirectories(demo.Repository, "A.cs,v", SearchOption.AllDirectories));
             }
         }
     }

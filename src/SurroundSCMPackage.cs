@@ -3166,7 +3166,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 for (i = 0; i < solutionStringsAvailable; i++)
                 {
-                    if (i > pathStringsAvailable || (i != 0 && !solutionPathStrings[i].Equals(pathStrings[i])) ||
+                    if (i > pathStringsAvailable || (i != 0 && String.Compare(solutionPathStrings[i], pathStrings[i], true) != 0) ||
                         (i == 0 && !drivesMatch))
                     {
                         break;

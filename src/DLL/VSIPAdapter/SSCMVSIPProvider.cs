@@ -1692,7 +1692,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 {
                                     pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                                 }
-                                fileList.Add(rgpszMkDocuments[i]);
                                 rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                             }
                             else

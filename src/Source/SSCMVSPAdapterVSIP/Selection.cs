@@ -337,6 +337,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						_cmdItemAttachToIssue.Visible = false;
 					}
 					_cmdItemShowInSurround.Visible = true;
+					_cmdItemExcludeFromSurround.Visible = true;
+					_cmdItemBindToSurround.Visible = true;
 
 					// All these items are initially disabled.
 					_cmdItemGet.Enabled = false;

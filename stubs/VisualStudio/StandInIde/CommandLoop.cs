@@ -28,7 +28,7 @@ add <file> [<text>]        add a new file to a project
 rename <file> <new name>   rename a file
 remove <file> ...          remove files
 glyphs                     glyphs of every node, tooltips of the project nodes
-windows                    list the window frames
+windows                    list the window frames (and the rows of the lists in shown tool windows)
 window <n> show|hide       show or hide a frame
 output                     print the output panes
 options                    show the options page
@@ -376,6 +376,14 @@ quit                       close the solution and exit";
                 Out.WriteLine(frames[i] is ToolWindowFrame tool
                     ? (i + 1) + " tool window \"" + tool.Caption + "\" " + (tool.Form.Visible ? "visible" : "hidden")
                     : (i + 1) + " document " + ((DocumentFrame)frames[i]).Document.Path + (((DocumentFrame)frames[i]).Document.Dirty ? " (dirty)" : "") + " " + (((DocumentFrame)frames[i]).Visible ? "visible" : "hidden"));
+                if (frames[i] is ToolWindowFrame shown && shown.Form.Visible)
+                {
+                    // The rows of the window's lists, as a person reads them there.
+                    foreach (ListView list in All(shown.Form).OfType<ListView>())
+                    {
+                        Rows(list);
+                    }
+                }
             }
         }
 
@@ -434,9 +442,23 @@ quit                       close the solution and exit";
                     {
                         Out.WriteLine("  textbox " + box.Name + " \"" + box.Text.Replace("\r", "").Replace("\n", "\\n") + "\"");
                     }
+                    else if (control is ListView list)
+                    {
+                        // A list's rows as a person reads them: check box (if any), then the columns. A hidden list is
+                        // the flat view of the dialog's tree (one toolbar click away), so its rows are listed too.
+                        Rows(list);
+                    }
                 }
             }
             Out.WriteLine(forms.Count + " dialog(s)");
+        }
+
+        private void Rows(ListView list)
+        {
+            foreach (ListViewItem row in list.Items)
+            {
+                Out.WriteLine("  item" + (list.CheckBoxes ? (row.Checked ? " checked" : " unchecked") : "") + " " + string.Join(" | ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));
+            }
         }
 
         private static IEnumerable<Control> All(Control parent)

@@ -2112,7 +2112,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					{
 						ConnectionTimerReset();
 						outWin.AppendStatusMessage("Add project to Surround", "OK", "");
-						this.ExecResetProjectMappings(); this.ExecRefresh();
+						this.ExecResetProjectMappings();
 					}
 					else
 					{

@@ -1693,6 +1693,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                     pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                                 }
                                 rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
+
                             }
                             else
                             {

@@ -172,4 +172,30 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             }
         }
     }
+
+    /// <summary>Options the options page keeps, and typing into a dialog.</summary>
+    public static class DemoExtensions
+    {
+        /// <summary>Stores a user option as the options page does (HKCU, which Mono keeps under HOME); read when the IDE starts.</summary>
+        public static void Option(this Demo demo, string name, int value)
+        {
+            string folder = Path.Combine(demo.Home, ".mono", "registry", "CurrentUser", "software", "microsoft", "visualstudio", "8.0", "sourcecontrol", "surroundoptions");
+            string file = Path.Combine(folder, "values.xml");
+            Directory.CreateDirectory(folder);
+            string values = File.Exists(file) ? File.ReadAllText(file) : "<values>\n</values>\n";
+            File.WriteAllText(file, values.Replace("</values>", "<value name=\"" + name + "\" type=\"int\">" + value + "</value>\n</values>"));
+        }
+
+        /// <summary>Waits for the dialog with that title and types the text into one of its text boxes.</summary>
+        public static void Type(this Ide ide, string title, string box, string text)
+        {
+            DateTime until = DateTime.Now + TimeSpan.FromSeconds(90);
+            while (!ide.Run("dialogs").Any(line => line.Contains("\"" + title + "\"")))
+            {
+                Assert.True(DateTime.Now < until, "no dialog \"" + title + "\":\n" + string.Join("\n", ide.Transcript));
+                System.Threading.Thread.Sleep(200);
+            }
+            ide.Run("type " + box + " \"" + text + "\"");
+        }
+    }
 }

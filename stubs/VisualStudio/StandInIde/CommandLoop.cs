@@ -34,7 +34,8 @@ output                     print the output panes
 options                    show the options page
 scc off|on                 switch the source-control provider off or on
 dialogs                    list open modal dialogs
-click <button text>        click a button (or a list row) of the topmost modal dialog
+click <button text>        click a button (or a list row, or a menu item of its tool bar) of the topmost modal dialog
+type <text box> <text>     type text into a text box of the topmost modal dialog (its name, as dialogs lists it)
 wait <ms>                  let the message loop run
 help                       this list
 quit                       close the solution and exit";
@@ -105,7 +106,7 @@ quit                       close the solution and exit";
                 return;
             }
             string verb = line == null ? "" : Words(line).FirstOrDefault() ?? "";
-            if (busy && (verb == "dialogs" || verb == "click"))
+            if (busy && (verb == "dialogs" || verb == "click" || verb == "type"))
             {
                 Execute(line);
                 return;
@@ -185,6 +186,7 @@ quit                       close the solution and exit";
                     case "scc": Out.WriteLine(ide.SwitchProvider(Arg(args, 0, "off|on") == "on")); break;
                     case "dialogs": Dialogs(); break;
                     case "click": Click(string.Join(" ", args)); break;
+                    case "type": TypeText(Arg(args, 0, "text box"), string.Join(" ", args.Skip(1))); break;
                     case "wait": Wait(int.Parse(Arg(args, 0, "milliseconds"))); return false;
                     case "help": Out.WriteLine(Help); break;
                     case "quit":
@@ -448,6 +450,13 @@ quit                       close the solution and exit";
                         // the flat view of the dialog's tree (one toolbar click away), so its rows are listed too.
                         Rows(list);
                     }
+                    else if (control is ToolStrip strip && control.Visible)
+                    {
+                        foreach (ToolStripMenuItem item in MenuItems(strip.Items).OfType<ToolStripMenuItem>().Where(i => i.Text.Length > 0))
+                        {
+                            Out.WriteLine("  menu \"" + item.Text.Replace("&", "") + "\" " + (item.Checked ? "checked" : "unchecked") + (item.Enabled ? "" : " (disabled)"));
+                        }
+                    }
                 }
             }
             Out.WriteLine(forms.Count + " dialog(s)");
@@ -487,8 +496,14 @@ quit                       close the solution and exit";
                 Out.WriteLine("clicked row \"" + text + "\" on \"" + form.Text + "\"");
                 return;
             }
-            button = button ?? throw new CommandException("no button or row \"" + text + "\" on \"" + form.Text + "\"");
-            if (button is Button b)
+            // A menu item of the dialog's tool bar, as a person opens the drop-down and clicks it.
+            ToolStripItem menuItem = button != null ? null : All(form).OfType<ToolStrip>().SelectMany(s => MenuItems(s.Items)).FirstOrDefault(i => string.Equals(i.Text.Replace("&", ""), text, StringComparison.OrdinalIgnoreCase))
+                ?? throw new CommandException("no button, row or menu item \"" + text + "\" on \"" + form.Text + "\"");
+            if (menuItem != null)
+            {
+                menuItem.PerformClick();
+            }
+            else if (button is Button b)
             {
                 b.PerformClick();
             }
@@ -497,6 +512,30 @@ quit                       close the solution and exit";
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
             }
             Out.WriteLine("clicked \"" + text + "\" on \"" + form.Text + "\"");
+        }
+
+        private static IEnumerable<ToolStripItem> MenuItems(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                yield return item;
+                if (item is ToolStripDropDownItem dropDown)
+                {
+                    foreach (ToolStripItem child in MenuItems(dropDown.DropDownItems))
+                    {
+                        yield return child;
+                    }
+                }
+            }
+        }
+
+        private void TypeText(string name, string text)
+        {
+            Form form = ModalForms().LastOrDefault() ?? throw new CommandException("no dialog is open");
+            TextBoxBase box = All(form).OfType<TextBoxBase>().FirstOrDefault(b => b.Visible && b.Name == name)
+                ?? throw new CommandException("no text box " + name + " on \"" + form.Text + "\"");
+            box.Text = text;
+            Out.WriteLine("typed into " + name + " on \"" + form.Text + "\"");
         }
 
         // Lets the message loop run (background refreshes) without blocking the UI thread.

@@ -2870,16 +2870,24 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             // values in here to be reset by the call for getting state names
             uint[] workflowStateIds = new uint[workflowStateCount];
             string[] workflowStateNames = new string[workflowStateCount];  // the names are reset by the call
+            IntPtr[] workflowStateNameBuffers = new IntPtr[workflowStateCount]; // the call writes the names in place; a string[] is not copied back on Mono
             uint[] workflowStateTransitionListSizes = new uint[workflowStateCount]; // this will be filled with list sizes by the call
 
             for (int i = 0; i < workflowStateCount; ++i)
             {
                 workflowStateIds[i] = uint.MaxValue;
                 workflowStateNames[i] = new string(Convert.ToChar(0), 40); //Initialize the string with buffer
+                workflowStateNameBuffers[i] = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(workflowStateNames[i]);
                 workflowStateTransitionListSizes[i] = 0;
             }
             // fill in names and the transition list sizes
-            if (SSCMVSIPImportedFunctions.VsipGetWorkflowStateInfos(this._connectionContext, (uint)workflowID, workflowStateCount, workflowStateIds, workflowStateNames, workflowStateTransitionListSizes) != 0)
+            int stateInfosResult = SSCMVSIPImportedFunctions.VsipGetWorkflowStateInfos(this._connectionContext, (uint)workflowID, workflowStateCount, workflowStateIds, workflowStateNameBuffers, workflowStateTransitionListSizes);
+            for (int i = 0; i < workflowStateCount; ++i)
+            {
+                workflowStateNames[i] = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(workflowStateNameBuffers[i]);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(workflowStateNameBuffers[i]);
+            }
+            if (stateInfosResult != 0)
             {
                 return false;
             }

@@ -175,7 +175,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         public unsafe static extern int VsipGetWorkflowStateInfos(
             void* pContext, uint workflowID, uint nStateCount,
             [Out, In, MarshalAs(UnmanagedType.LPArray)] uint[] lpStateIDs, 
-            [Out, In, MarshalAs(UnmanagedType.LPArray)] string[] lpStateNames, 
+            [Out, In, MarshalAs(UnmanagedType.LPArray)] IntPtr[] lpStateNames, 
             [Out, In, MarshalAs(UnmanagedType.LPArray)] uint[] lpTransitionCounts
         );
 

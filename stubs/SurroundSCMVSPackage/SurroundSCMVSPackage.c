@@ -1617,7 +1617,7 @@ static int do_query_info(int n, char **files, int *status)
     return CMD_OK;
 }
 
-static int do_query_state_info(uint32_t n, char **files, uint32_t *wids, uint32_t *sids)
+static int do_query_state_info(uint32_t n, char **files, uint32_t *wids, uint32_t *sids, BOOL32 *can)
 {
     char *root = root_open();
     if (!root || n == 0 || !files) {
@@ -1628,14 +1628,17 @@ static int do_query_state_info(uint32_t n, char **files, uint32_t *wids, uint32_
     wf_load(root, &w);
     bindings b;
     binds_load(root, &b);
+    char *over = answer(root, "override"); /* the user holds the right to override the workflow */
     for (uint32_t i = 0; w.n > 0 && i < n; i++) {
         fileref f;
         if (fref_open(root, &b, files[i], &f) && !f.folder && fref_controlled(&f)) {
             if (wids) wids[i] = 1;
             if (sids) sids[i] = wf_file_state(&w, &f.m);
+            if (can && over && !strcmp(over, "1")) can[i] = 1;
         }
         fref_close(&f);
     }
+    free(over);
     binds_free(&b);
     wf_free(&w);
     free(root);
@@ -2384,6 +2387,7 @@ static int do_change_state(int n, char **files, const char *state_name)
         return CMD_NO_WORKFLOW;
     }
     char *target = state_name && *state_name ? xstrdup(state_name) : answer(s.root, "state");
+    char *over = answer(s.root, "override");
     int first = CMD_OK;
     for (int i = 0; i < n; i++) {
         fileref f;
@@ -2397,6 +2401,7 @@ static int do_change_state(int n, char **files, const char *state_name)
                 wfstate *t = wf_find_name(&w, target);
                 for (int j = 0; t && j < from->ntargets; j++)
                     if (from->targets[j] == t->id) to = t;
+                if (t && t != from && over && !strcmp(over, "1")) to = t;
             } else if (from && from->ntargets > 0)
                 to = wf_find(&w, from->targets[0]);
             if (!to)
@@ -2417,6 +2422,7 @@ static int do_change_state(int n, char **files, const char *state_name)
         fref_close(&f);
     }
     free(target);
+    free(over);
     wf_free(&w);
     session_close(&s);
     return first;
@@ -2595,8 +2601,8 @@ EXPORT int VsipQueryInfo(void *ctx, int nFiles, char **files, int *status)
 
 EXPORT int VsipQueryStateInfo(void *ctx, uint32_t nFiles, char **files, uint32_t *workflowIds, uint32_t *stateIds, BOOL32 *canOverride)
 {
-    (void)ctx; (void)canOverride; /* left as the caller set it */
-    LOCKED(do_query_state_info(nFiles, files, workflowIds, stateIds));
+    (void)ctx; /* can-override is set only with the answer override=1, otherwise left as the caller set it */
+    LOCKED(do_query_state_info(nFiles, files, workflowIds, stateIds, canOverride));
 }
 
 EXPORT int VsipGetWorkflowStateCount(void *ctx, uint32_t workflowId, uint32_t *nStateCount)
@@ -2728,7 +2734,10 @@ EXPORT int VsipIsIssuePlugInActive(void *ctx, BOOL32 *bActive)
 {
     (void)ctx;
     pthread_mutex_lock(&g_ctx.lock);
-    if (bActive) *bActive = 0;
+    char *root = root_open(), *plugin = answer(root, "issue_plugin"); /* the issue-tracker plug-in is installed */
+    if (bActive) *bActive = plugin && !strcmp(plugin, "1");
+    free(plugin);
+    free(root);
     pthread_mutex_unlock(&g_ctx.lock);
     return CMD_OK;
 }

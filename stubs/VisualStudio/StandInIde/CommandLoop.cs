@@ -30,6 +30,8 @@ remove <file> ...          remove files
 glyphs                     glyphs of every node, tooltips of the project nodes
 windows                    list the window frames
 window <n> show|hide       show or hide a frame
+window <n> click <text>    click a tool-bar item or button of a shown tool window
+window <n> select <row>    select a list row of a shown tool window (by its first column)
 output                     print the output panes
 options                    show the options page
 scc off|on                 switch the source-control provider off or on
@@ -385,6 +387,11 @@ quit                       close the solution and exit";
             int n = int.Parse(Arg(args, 0, "frame number"));
             IVsWindowFrame frame = n >= 1 && n <= frames.Count ? (IVsWindowFrame)frames[n - 1] : throw new CommandException("no frame " + n);
             string what = Arg(args, 1, "show|hide");
+            if ((what == "click" || what == "select") && frame is ToolWindowFrame tool)
+            {
+                WorkIn(tool.Form, what, string.Join(" ", args.Skip(2)));
+                return;
+            }
             ErrorHandler.ThrowOnFailure(what == "show" ? frame.Show() : what == "hide" ? frame.Hide() : throw new CommandException("show or hide"));
         }
 
@@ -463,6 +470,33 @@ quit                       close the solution and exit";
             else
             {
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
+            }
+            Out.WriteLine("clicked \"" + text + "\" on \"" + form.Text + "\"");
+        }
+
+        // In a tool window, as a person would: click a shown and enabled tool-bar item or button, or make a shown list row
+        // (by its first column) the only selected row.
+        private void WorkIn(Form form, string what, string text)
+        {
+            Func<string, bool> same = t => string.Equals((t ?? "").Replace("&", ""), text, StringComparison.OrdinalIgnoreCase);
+            if (what == "select")
+            {
+                ListViewItem row = All(form).OfType<ListView>().Where(l => l.Visible).SelectMany(l => l.Items.Cast<ListViewItem>()).FirstOrDefault(r => same(r.Text))
+                    ?? throw new CommandException("no row " + text + " is shown on \"" + form.Text + "\"");
+                row.ListView.SelectedItems.Clear();
+                row.Selected = true;
+                Out.WriteLine("selected " + text + " on \"" + form.Text + "\"");
+                return;
+            }
+            ToolStripItem tool = All(form).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).FirstOrDefault(i => i.Visible && i.Enabled && same(i.Text));
+            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && b.Enabled && same(b.Text));
+            if (tool != null)
+            {
+                tool.PerformClick();
+            }
+            else
+            {
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button ?? throw new CommandException("no enabled \"" + text + "\" is shown on \"" + form.Text + "\""), new object[] { EventArgs.Empty });
             }
             Out.WriteLine("clicked \"" + text + "\" on \"" + form.Text + "\"");
         }

@@ -8,7 +8,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     /// <summary>
     /// The demo solution added to Surround SCM, and the repository records of its files.
     /// </summary>
-    internal static class Controlled
+    internal static partial class Controlled
     {
         public static Ide Start(Demo demo)
         {

@@ -6,25 +6,13 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>Steps shared by the item-command tests: a controlled demo solution and its repository records.</summary>
-    static class Controlled
+    static partial class Controlled
     {
-        public static Ide Start(Demo demo)
-        {
-            Ide ide = demo.Start();
-            ide.Run("select .");
-            ide.Run("cmd AddSolution");
-            return ide;
-        }
-
         public static void CheckOut(Ide ide, string item)
         {
             ide.Run("select " + item);
             ide.RunAnswering("cmd CheckOut", "Check Out", "Check Out");
         }
-
-        /// <summary>The native stand-in's record of a file of the solution (its meta lines).</summary>
-        public static string[] Meta(Demo demo, string item) =>
-            File.ReadAllLines(Path.Combine(demo.Repository, "branches", "Mainline", "Mainline", "Demo", item + ",v", "meta"));
 
         /// <summary>Works a tool window (click, select), waiting as a person would until what it needs is shown.</summary>
         public static void InWindow(Ide ide, string window, string action)
@@ -178,9 +166,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 
                 Assert.Contains("Labeling completed successfully.", ide.Output());
             }
-            Assert.Contains(Controlled.Meta(demo, "ProjA/A.cs"), line => line.StartsWith("label\tREL1\t1\t"));
-            Assert.Contains(Controlled.Meta(demo, "ProjB/B.cs"), line => line.StartsWith("label\tREL1\t1\t"));
-            Assert.DoesNotContain(Controlled.Meta(demo, "ProjA/Sub/S.cs"), line => line.StartsWith("label"));
+            Assert.Contains(Controlled.Meta(demo, "ProjA/A.cs").Split('\n'), line => line.StartsWith("label\tREL1\t1\t"));
+            Assert.Contains(Controlled.Meta(demo, "ProjB/B.cs").Split('\n'), line => line.StartsWith("label\tREL1\t1\t"));
+            Assert.DoesNotContain(Controlled.Meta(demo, "ProjA/Sub/S.cs").Split('\n'), line => line.StartsWith("label"));
         }
 
         [Fact]
@@ -210,14 +198,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 Assert.Contains(" invisible", Controlled.Status(ide, 270));
                 ide.Run("cmd AttachToTTPro");
                 Assert.Contains("Attach to Helix ALM processing complete.", ide.Output());
-                Assert.Contains(Controlled.Meta(demo, "ProjB/B.cs"), line => line.StartsWith("issue\t42\t1\t"));
+                Assert.Contains(Controlled.Meta(demo, "ProjB/B.cs").Split('\n'), line => line.StartsWith("issue\t42\t1\t"));
 
                 demo.Answer("issue_plugin", "1");
                 demo.Answer("issue", "43");
                 ide.Run("select ProjA/A.cs");
                 Assert.Contains(" invisible", Controlled.Status(ide, 269));
                 ide.Run("cmd AttachToIssue");
-                Assert.Contains(Controlled.Meta(demo, "ProjA/A.cs"), line => line.StartsWith("issue\t43\t1\t"));
+                Assert.Contains(Controlled.Meta(demo, "ProjA/A.cs").Split('\n'), line => line.StartsWith("issue\t43\t1\t"));
             }
         }
     }
@@ -239,7 +227,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("cmd 593");
 
                 Assert.Contains("Change state completed successfully.", ide.Output());
-                Assert.Contains("state\t2", Controlled.Meta(demo, "ProjA/A.cs"));
+                Assert.Contains("state\t2", Controlled.Meta(demo, "ProjA/A.cs").Split('\n'));
                 Assert.Contains("text=\"Review\"", Controlled.Status(ide, 302));
                 Assert.Contains("text=\"Development\"", Controlled.Status(ide, 593));
                 Assert.Contains("text=\"Released\"", Controlled.Status(ide, 594));
@@ -256,11 +244,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("select ProjA/A.cs");
                 ide.Run("cmd ChangeState");
                 Assert.Contains(ide.Output(), line => line.StartsWith("Error changing state: "));
-                Assert.DoesNotContain(Controlled.Meta(demo, "ProjA/A.cs"), line => line.StartsWith("state"));
+                Assert.DoesNotContain(Controlled.Meta(demo, "ProjA/A.cs").Split('\n'), line => line.StartsWith("state"));
 
                 demo.Answer("state", "Review");
                 ide.Run("cmd ChangeState");
-                Assert.Contains("state\t2", Controlled.Meta(demo, "ProjA/A.cs"));
+                Assert.Contains("state\t2", Controlled.Meta(demo, "ProjA/A.cs").Split('\n'));
                 Assert.Contains("text=\"Review\"", Controlled.Status(ide, 302));
             }
         }
@@ -278,8 +266,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 
                 ide.Run("cmd 337");
 
-                Assert.Contains("state\t3", Controlled.Meta(demo, "ProjA/A.cs"));
-                Assert.Contains("state\t3", Controlled.Meta(demo, "ProjB/B.cs"));
+                Assert.Contains("state\t3", Controlled.Meta(demo, "ProjA/A.cs").Split('\n'));
+                Assert.Contains("state\t3", Controlled.Meta(demo, "ProjB/B.cs").Split('\n'));
                 Assert.Contains("text=\"Released\"", Controlled.Status(ide, 302));
             }
         }

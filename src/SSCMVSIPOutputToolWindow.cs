@@ -8,8 +8,8 @@ using Microsoft.VisualStudio.Shell.Interop;
 namespace Alrelia.SurroundSCM.VSIPAdapter
 {
     /// <summary>
-    /// The "Surround SCM" pane of the Visual Studio Output window. Lines are buffered and written to
-    /// the pane at the end of each block of output (AppendNewLine) or at once by ForceFlush; lines
+    /// The "Surround SCM" pane of the Visual Studio Output window. Each line is written to the pane as
+    /// it comes (a block such as the batched Check In results has no closing AppendNewLine); lines
     /// written before the pane exists wait in the buffer until InitializePane.
     /// </summary>
     [Guid("0e7f3902-aaef-4500-b20a-c922fe4e1e8e")]
@@ -124,6 +124,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 _buffer.Append((text ?? "").TrimEnd('\r', '\n'));
                 _buffer.Append(Environment.NewLine);
             }
+            ForceFlush();
         }
     }
 }

@@ -30,11 +30,16 @@ remove <file> ...          remove files
 glyphs                     glyphs of every node, tooltips of the project nodes
 windows                    list the window frames
 window <n> show|hide       show or hide a frame
+window <n> controls        what a shown tool window shows: tool bar, text boxes, list and tree rows
+window <n> click <text>    click its tool-bar, drop-down or context-menu item
+window <n> select|check|open <row>   select, check/uncheck or double-click list rows
+window <n> type <box> <text>         type into its text box
 output                     print the output panes
 options                    show the options page
 scc off|on                 switch the source-control provider off or on
 dialogs                    list open modal dialogs
-click <button text>        click a button of the topmost modal dialog
+click <button text>        click a button (or tool-bar item) of the topmost modal dialog
+choose <combo> <item>      choose an item in a combo box of the topmost modal dialog
 wait <ms>                  let the message loop run
 help                       this list
 quit                       close the solution and exit";
@@ -95,6 +100,15 @@ quit                       close the solution and exit";
             {
                 Arrive(ReferenceEquals(line, EndOfInputMark) ? null : line);
             }
+            Drain();
+        }
+
+        // Runs a step of the IDE's own (the start-up open) as a running command: lines typed meanwhile wait.
+        public void RunBusy(Action step)
+        {
+            busy = true;
+            step();
+            busy = false;
         }
 
         // While a command runs (say, inside a modal dialog's loop) only `dialogs` and `click` run at once.
@@ -105,7 +119,7 @@ quit                       close the solution and exit";
                 return;
             }
             string verb = line == null ? "" : Words(line).FirstOrDefault() ?? "";
-            if (busy && (verb == "dialogs" || verb == "click"))
+            if (busy && (verb == "dialogs" || verb == "click" || verb == "choose"))
             {
                 Execute(line);
                 return;
@@ -185,6 +199,7 @@ quit                       close the solution and exit";
                     case "scc": Out.WriteLine(ide.SwitchProvider(Arg(args, 0, "off|on") == "on")); break;
                     case "dialogs": Dialogs(); break;
                     case "click": Click(string.Join(" ", args)); break;
+                    case "choose": new ToolWindowDriver(Out, ModalForms().LastOrDefault() ?? throw new CommandException("no dialog is open")).Run(new[] { "choose" }.Concat(args).ToList()); break;
                     case "wait": Wait(int.Parse(Arg(args, 0, "milliseconds"))); return false;
                     case "help": Out.WriteLine(Help); break;
                     case "quit":
@@ -385,7 +400,12 @@ quit                       close the solution and exit";
             int n = int.Parse(Arg(args, 0, "frame number"));
             IVsWindowFrame frame = n >= 1 && n <= frames.Count ? (IVsWindowFrame)frames[n - 1] : throw new CommandException("no frame " + n);
             string what = Arg(args, 1, "show|hide");
-            ErrorHandler.ThrowOnFailure(what == "show" ? frame.Show() : what == "hide" ? frame.Hide() : throw new CommandException("show or hide"));
+            if (what != "show" && what != "hide")
+            {
+                new ToolWindowDriver(Out, (frame as ToolWindowFrame ?? throw new CommandException("frame " + n + " is a document")).Form).Run(args.Skip(1).ToList());
+                return;
+            }
+            ErrorHandler.ThrowOnFailure(what == "show" ? frame.Show() : frame.Hide());
         }
 
         private void Output()
@@ -434,6 +454,10 @@ quit                       close the solution and exit";
                     {
                         Out.WriteLine("  textbox " + box.Name + " \"" + box.Text.Replace("\r", "").Replace("\n", "\\n") + "\"");
                     }
+                    else if (control is ComboBox combo && control.Visible)
+                    {
+                        Out.WriteLine("  combo " + combo.Name + " \"" + combo.Text + "\"");
+                    }
                 }
             }
             Out.WriteLine(forms.Count + " dialog(s)");
@@ -454,8 +478,13 @@ quit                       close the solution and exit";
         private void Click(string text)
         {
             Form form = ModalForms().LastOrDefault() ?? throw new CommandException("no dialog is open");
-            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && string.Equals(b.Text.Replace("&", ""), text, StringComparison.OrdinalIgnoreCase))
-                ?? throw new CommandException("no button \"" + text + "\" on \"" + form.Text + "\"");
+            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && string.Equals(b.Text.Replace("&", ""), text, StringComparison.OrdinalIgnoreCase));
+            if (button == null)
+            {
+                // A tool-bar or drop-down item of the dialog (Options > Advanced...).
+                new ToolWindowDriver(Out, form).Run(new List<string> { "click", text });
+                return;
+            }
             if (button is Button b)
             {
                 b.PerformClick();

@@ -102,16 +102,19 @@ namespace VisualStudioStandIn
             JoinableTaskContext = new JoinableTaskContext(Thread.CurrentThread, SynchronizationContext.Current);
 
             LoadPackage();
-            if (startFolder != null && !OpenSolution(startFolder))
-            {
-                Out.WriteLine("error: could not open " + startFolder);
-            }
-            Out.WriteLine("ready");
-            Out.Flush();
-
             ApplicationContext context = new ApplicationContext();
             CommandLoop loop = new CommandLoop(this, mainForm, input, context);
             loop.Start();
+            // Opening the start folder may ask the user (say, to work disconnected): `dialogs` and `click` answer it.
+            loop.RunBusy(() =>
+            {
+                if (startFolder != null && !OpenSolution(startFolder))
+                {
+                    Out.WriteLine("error: could not open " + startFolder);
+                }
+                Out.WriteLine("ready");
+                Out.Flush();
+            });
             Application.Run(context);
 
             foreach (ToolWindowFrame frame in ToolFrames)

@@ -30,14 +30,17 @@ remove <file> ...          remove files
 glyphs                     glyphs of every node, tooltips of the project nodes
 windows                    list the window frames (and the rows of the lists in shown tool windows)
 window <n> show|hide       show or hide a frame
-window <n> click <text>    click a tool-bar item or button of a shown tool window
-window <n> select <row>    select a list row of a shown tool window (by its first column)
+window <n> controls        what a shown tool window shows: tool bar, text boxes, list and tree rows
+window <n> click <text>    click its tool-bar, drop-down or context-menu item
+window <n> select|check|open <row>   select, check/uncheck or double-click list rows
+window <n> type <box> <text>         type into its text box
 output                     print the output panes
 options                    show the options page
 scc off|on                 switch the source-control provider off or on
 dialogs                    list open modal dialogs
 click <button text>        click a button (or a list row, or a menu item of its tool bar) of the topmost modal dialog
 type <text box> <text>     type text into a text box of the topmost modal dialog (its name, as dialogs lists it)
+choose <combo> <item>      choose an item in a combo box of the topmost modal dialog
 wait <ms>                  let the message loop run
 help                       this list
 quit                       close the solution and exit";
@@ -98,6 +101,15 @@ quit                       close the solution and exit";
             {
                 Arrive(ReferenceEquals(line, EndOfInputMark) ? null : line);
             }
+            Drain();
+        }
+
+        // Runs a step of the IDE's own (the start-up open) as a running command: lines typed meanwhile wait.
+        public void RunBusy(Action step)
+        {
+            busy = true;
+            step();
+            busy = false;
         }
 
         // While a command runs (say, inside a modal dialog's loop) only `dialogs` and `click` run at once.
@@ -108,7 +120,7 @@ quit                       close the solution and exit";
                 return;
             }
             string verb = line == null ? "" : Words(line).FirstOrDefault() ?? "";
-            if (busy && (verb == "dialogs" || verb == "click" || verb == "type"))
+            if (busy && (verb == "dialogs" || verb == "click" || verb == "type" || verb == "choose"))
             {
                 Execute(line);
                 return;
@@ -189,6 +201,7 @@ quit                       close the solution and exit";
                     case "dialogs": Dialogs(); break;
                     case "click": Click(string.Join(" ", args)); break;
                     case "type": TypeText(Arg(args, 0, "text box"), string.Join(" ", args.Skip(1))); break;
+                    case "choose": new ToolWindowDriver(Out, ModalForms().LastOrDefault() ?? throw new CommandException("no dialog is open")).Run(new[] { "choose" }.Concat(args).ToList()); break;
                     case "wait": Wait(int.Parse(Arg(args, 0, "milliseconds"))); return false;
                     case "help": Out.WriteLine(Help); break;
                     case "quit":
@@ -397,12 +410,12 @@ quit                       close the solution and exit";
             int n = int.Parse(Arg(args, 0, "frame number"));
             IVsWindowFrame frame = n >= 1 && n <= frames.Count ? (IVsWindowFrame)frames[n - 1] : throw new CommandException("no frame " + n);
             string what = Arg(args, 1, "show|hide");
-            if ((what == "click" || what == "select") && frame is ToolWindowFrame tool)
+            if (what != "show" && what != "hide")
             {
-                WorkIn(tool.Form, what, string.Join(" ", args.Skip(2)));
+                new ToolWindowDriver(Out, (frame as ToolWindowFrame ?? throw new CommandException("frame " + n + " is a document")).Form).Run(args.Skip(1).ToList());
                 return;
             }
-            ErrorHandler.ThrowOnFailure(what == "show" ? frame.Show() : what == "hide" ? frame.Hide() : throw new CommandException("show or hide"));
+            ErrorHandler.ThrowOnFailure(what == "show" ? frame.Show() : frame.Hide());
         }
 
         private void Output()
@@ -463,6 +476,10 @@ quit                       close the solution and exit";
                         {
                             Out.WriteLine("  menu \"" + item.Text.Replace("&", "") + "\" " + (item.Checked ? "checked" : "unchecked") + (item.Enabled ? "" : " (disabled)"));
                         }
+                    }
+                    else if (control is ComboBox combo && control.Visible)
+                    {
+                        Out.WriteLine("  combo " + combo.Name + " \"" + combo.Text + "\"");
                     }
                 }
             }
@@ -543,33 +560,6 @@ quit                       close the solution and exit";
                 ?? throw new CommandException("no text box " + name + " on \"" + form.Text + "\"");
             box.Text = text;
             Out.WriteLine("typed into " + name + " on \"" + form.Text + "\"");
-        }
-
-        // In a tool window, as a person would: click a shown and enabled tool-bar item or button, or make a shown list row
-        // (by its first column) the only selected row.
-        private void WorkIn(Form form, string what, string text)
-        {
-            Func<string, bool> same = t => string.Equals((t ?? "").Replace("&", ""), text, StringComparison.OrdinalIgnoreCase);
-            if (what == "select")
-            {
-                ListViewItem row = All(form).OfType<ListView>().Where(l => l.Visible).SelectMany(l => l.Items.Cast<ListViewItem>()).FirstOrDefault(r => same(r.Text))
-                    ?? throw new CommandException("no row " + text + " is shown on \"" + form.Text + "\"");
-                row.ListView.SelectedItems.Clear();
-                row.Selected = true;
-                Out.WriteLine("selected " + text + " on \"" + form.Text + "\"");
-                return;
-            }
-            ToolStripItem tool = All(form).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).FirstOrDefault(i => i.Visible && i.Enabled && same(i.Text));
-            ButtonBase button = All(form).OfType<ButtonBase>().FirstOrDefault(b => b.Visible && b.Enabled && same(b.Text));
-            if (tool != null)
-            {
-                tool.PerformClick();
-            }
-            else
-            {
-                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button ?? throw new CommandException("no enabled \"" + text + "\" is shown on \"" + form.Text + "\""), new object[] { EventArgs.Empty });
-            }
-            Out.WriteLine("clicked \"" + text + "\" on \"" + form.Text + "\"");
         }
 
         // Lets the message loop run (background refreshes) without blocking the UI thread.

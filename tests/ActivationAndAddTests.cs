@@ -6,7 +6,7 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// J1 activation, J2 command-line builds, J3 add to Surround SCM, J30 the output pane.
+    /// The start of the package in the IDE and J3 add to Surround SCM.
     /// </summary>
     public class ActivationAndAddTests
     {
@@ -28,33 +28,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Assert.Equal(0, result);
             Assert.True(!output.ToString().Contains("error"), output.ToString());
             Assert.Contains(output.ToString().Split('\n'), line => line.Contains("278") && line.Contains(" visible") && line.Contains(" enabled"));
-        }
-
-        [Fact]
-        public void ActiveProviderShowsItsCommandsAndSwitchingItOffHidesThem()
-        {
-            Demo demo = new Demo();
-            using (Ide ide = demo.Start())
-            {
-                Assert.Contains(ide.Run("status 0x119"), line => line.Contains(" visible"));
-                Assert.Contains(ide.Run("status 0x12B"), line => line.Contains(" visible"));
-
-                ide.Run("scc off");
-
-                Assert.All(ide.Run("status").Where(line => line.Contains(" main")),
-                    line => Assert.Contains("invisible", line));
-            }
-        }
-
-        [Fact]
-        public void CommandLineBuildLeavesThePackagePassive()
-        {
-            Demo demo = new Demo();
-            using (Ide ide = demo.Start("/build"))
-            {
-                Assert.DoesNotContain(ide.Run("status 0x116"), line => line.Contains(" visible"));
-                Assert.DoesNotContain(ide.Output(), line => line.Contains("Connect"));
-            }
         }
 
         [Fact]

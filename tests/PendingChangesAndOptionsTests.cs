@@ -17,14 +17,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     {
         public const string OptionsTitle = "Options - Source Control - Environment Settings";
 
-        public static Ide StartControlled(Demo demo)
-        {
-            Ide ide = demo.Start();
-            ide.Run("select .");
-            ide.Run("cmd AddSolution");
-            return ide;
-        }
-
         /// <summary>What the Pending Changes window (frame 1) shows, once it shows what the test waits for.</summary>
         public static List<string> PendingChanges(Ide ide, Func<List<string>, bool> until)
         {
@@ -86,7 +78,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void WindowListsCheckOutsAndAddsInTreeAndFlatViewsAndChecksThemIn()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("select ProjA/A.cs");
                 ide.RunAnswering("cmd CheckOut", "Check Out", "Check Out");
@@ -116,7 +108,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void CommentsAndKeepAllCheckedOutGoWithTheCheckIn()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("edit ProjA/A.cs \"// fixed\"");
                 ide.Run("save");
@@ -141,7 +133,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void DifferencesOpenAndUndoCheckOutActOnTheSelectedRow()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("edit ProjA/A.cs \"// mine\"");
                 ide.Run("save");
@@ -168,7 +160,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void CheckInSkipsFilesMissingOnDiskAndSaysSo()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("edit ProjA/A.cs \"// a\"");
                 ide.Run("edit ProjB/B.cs \"// b\"");
@@ -190,7 +182,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void WindowIsShownOnTheNextStartOnlyIfItWasOpenAtClose()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Assert.Contains("1 tool window \"Pending Changes\" visible", ide.Run("windows"));
                 ide.Run("window 1 hide");
@@ -214,7 +206,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void OptionsAreSavedShownAgainAndTakeEffect()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Steps.SetOptions(ide, "Don't show Check Out dialog box when checking out items", "Don't show Check In dialog box when checking in items",
                     "Keep items checked out when checking in", "comboBoxOnSave=Save As");
@@ -244,7 +236,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void OnEditAndAllowEditingDecideWhatEditingACheckedInFileDoes(string onEdit, bool allowEditing, string verdict, string glyph)
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Steps.SetOptions(ide, new[] { "comboBoxOnEdit=" + onEdit }.Concat(allowEditing ? new[] { "Allow checked in items to be edited" } : new string[0]).ToArray());
 
@@ -265,7 +257,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void OnSaveDecidesWhatSavingACheckedInFileDoes(string onSave, string result, string glyph)
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Steps.SetOptions(ide, "Allow checked in items to be edited", "comboBoxOnEdit=Check Out automatically", "comboBoxOnSave=" + onSave);
                 ide.Begin("edit ProjA/A.cs \"// x\"");
@@ -282,7 +274,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void BackgroundStatusUpdatesRefreshAfterTheCommand()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Steps.SetOptions(ide, "Perform background status updates", "Don't show Check Out dialog box when checking out items");
                 ide.Run("select ProjA/A.cs");
@@ -303,7 +295,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void GetOnOpenAndCheckInOnCloseRunWithTheSolution()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 Steps.SetOptions(ide, "Get everything when opening a solution or project", "Check In everything when closing a solution or project",
                     "Don't show Check In dialog box when checking in items");
@@ -332,7 +324,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         {
             Demo demo = new Demo();
             demo.Answer("advanced_checkout", "exclusive=1");
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("select ProjA/A.cs");
                 ide.Begin("cmd CheckOut");
@@ -352,7 +344,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         {
             Demo demo = new Demo();
             demo.Answer("advanced_undocheckout", "keeplocal=1");
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("edit ProjA/A.cs \"// mine\"");
                 ide.Run("save");
@@ -379,7 +371,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void WorkingDisconnectedCheckOutOnlyMakesTheFilesWritable()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("close");
                 demo.Answer("connect", "cancel");
@@ -401,7 +393,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void AfterDecliningToWorkDisconnectedAnEditOnlyMakesTheFileWritable()
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("close");
                 demo.Answer("connect", "cancel");
@@ -432,7 +424,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             {
             }
             Assert.False(File.Exists(demo.PathOf("Demo.suo")));
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
             }
             Assert.Equal("SurroundSCMIntegration=AAAAAA==", File.ReadAllText(demo.PathOf("Demo.suo")).Trim());
@@ -450,7 +442,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void ProjectNamedInTheSuoIsToggledOfflineOnLoadAndAnUnreadableStreamIsIgnored(bool readable, bool offline)
         {
             Demo demo = new Demo();
-            using (Ide ide = Steps.StartControlled(demo))
+            using (Ide ide = Controlled.Start(demo))
             {
             }
             MemoryStream stream = new MemoryStream();

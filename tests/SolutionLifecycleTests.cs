@@ -10,7 +10,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     public class ProviderSwitchTests
     {
         [Fact]
-        public void SwitchingTheProviderOffHidesThePendingChangesWindow()
+        public void SwitchingTheProviderOffHidesItsCommandsAndThePendingChangesWindow()
         {
             Demo demo = new Demo();
             using (Ide ide = demo.Start())
@@ -21,6 +21,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("scc off");
 
                 Assert.Contains(ide.Run("windows"), line => line.Contains("\"Pending Changes\" hidden"));
+                Assert.All(ide.Run("status").Where(line => line.Contains(" main")), line => Assert.Contains("invisible", line));
             }
         }
 

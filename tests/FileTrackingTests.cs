@@ -28,11 +28,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         /// <summary>Lets the IDE's message loop run until the condition holds (background work).</summary>
         public static void Until(Ide ide, Func<bool> done)
         {
-            for (int i = 0; i < 100 && !done(); i++)
+            bool holds = done();
+            for (int i = 0; i < 100 && !holds; i++)
             {
                 ide.Run("wait 200");
+                holds = done();
             }
-            Assert.True(done(), string.Join("\n", ide.Transcript));
+            Assert.True(holds, string.Join("\n", ide.Transcript));
         }
     }
 

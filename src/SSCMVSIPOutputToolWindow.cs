@@ -88,12 +88,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         }
 
         /// <summary>
-        /// Ends a block of output with an empty line and writes the block to the pane.
+        /// Ends a block of output with an empty line.
         /// </summary>
         public void AppendNewLine()
         {
             AppendLine("");
-            ForceFlush();
         }
 
         /// <summary>

@@ -764,6 +764,20 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
             _provider = provider;
         }
 
+        // The full paths of the checked items, with their child files.
+        protected List<string> CheckedFiles() {
+            List<string> files = new List<string>();
+            foreach (SSCMVSIPListViewItem item in _listView.CheckedItems) {
+                SSCMVSIPNode node = item.TwinNode;
+                files.Add(node.Path + "\\" + node.Text);
+
+                if (item.ChildFiles != null) {
+                    files.AddRange(item.ChildFiles);
+                }
+            }
+            return files;
+        }
+
         // Show the dialog using a tree view.
         protected void ShowTreeView() {
             this._listView.Hide();

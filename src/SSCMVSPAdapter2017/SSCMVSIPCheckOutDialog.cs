@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 using Aga.Controls.Tree;
 
@@ -38,25 +37,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			_buttonOK.Enabled = _listView.CheckedItems.Count > 0;
 		}
 
-		/// <summary>
-		/// The full paths of the checked items of a dialog's list, with their child files.
-		/// </summary>
-		internal static List<string> CheckedFiles( ListView listView )
-		{
-			List<string> files = new List<string>();
-			foreach ( SSCMVSIPListViewItem item in listView.CheckedItems )
-			{
-				SSCMVSIPNode node = item.TwinNode;
-				files.Add( node.Path + "\\" + node.Text );
-
-				if ( item.ChildFiles != null )
-				{
-					files.AddRange( item.ChildFiles );
-				}
-			}
-			return files;
-		}
-
 		#region Event Handlers
 
 		protected void _menuAdvanced_Click( object sender, System.EventArgs e )
@@ -66,7 +46,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
 		protected void _buttonOK_Click( object sender, System.EventArgs e )
 		{
-			_filesToCheckOut = CheckedFiles( _listView );
+			_filesToCheckOut = CheckedFiles();
 		}
 
 		#endregion

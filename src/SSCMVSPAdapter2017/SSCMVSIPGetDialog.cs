@@ -48,7 +48,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
 		protected void _buttonOK_Click( object sender, System.EventArgs e )
 		{
-			_filesToGet = SSCMVSIPCheckOutDialog.CheckedFiles( _listView );
+			_filesToGet = CheckedFiles();
 		}
 
 		#endregion

@@ -56,7 +56,7 @@ namespace VisualStudioStandIn
     }
 
     // A document window: no form, only shown/hidden.
-    internal sealed class DocumentFrame : IVsWindowFrame
+    internal sealed class DocumentFrame : WindowFrame
     {
         public DocumentFrame(Document document)
         {
@@ -66,24 +66,9 @@ namespace VisualStudioStandIn
         public Document Document { get; }
         public bool Visible { get; private set; }
 
-        public int Show() { Visible = true; return VSConstants.S_OK; }
-        public int ShowNoActivate() { Visible = true; return VSConstants.S_OK; }
-        public int Hide() { Visible = false; return VSConstants.S_OK; }
-        public int IsVisible() { return Visible ? VSConstants.S_OK : VSConstants.S_FALSE; }
-
-        public int GetProperty(int propid, out object pvar)
-        {
-            pvar = propid == (int)__VSFPROPID.VSFPROPID_FrameMode ? (object)VSFRAMEMODE.VSFM_MdiChild : null;
-            return pvar == null ? VSConstants.E_NOTIMPL : VSConstants.S_OK;
-        }
-
-        public int CloseFrame(uint grfSaveOptions) { return VSConstants.E_NOTIMPL; }
-        public int SetFramePos(VSSETFRAMEPOS dwSFP, ref Guid rguidRelativeTo, int x, int y, int cx, int cy) { return VSConstants.E_NOTIMPL; }
-        public int GetFramePos(VSSETFRAMEPOS[] pdwSFP, out Guid pguidRelativeTo, out int px, out int py, out int pcx, out int pcy) { pguidRelativeTo = Guid.Empty; px = py = pcx = pcy = 0; return VSConstants.E_NOTIMPL; }
-        public int SetProperty(int propid, object var) { return VSConstants.E_NOTIMPL; }
-        public int GetGuidProperty(int propid, out Guid pguid) { pguid = Guid.Empty; return VSConstants.E_NOTIMPL; }
-        public int SetGuidProperty(int propid, ref Guid rguid) { return VSConstants.E_NOTIMPL; }
-        public int QueryViewInterface(ref Guid riid, out IntPtr ppv) { ppv = IntPtr.Zero; return VSConstants.E_NOTIMPL; }
-        public int IsOnScreen(out int pfOnScreen) { pfOnScreen = 0; return VSConstants.E_NOTIMPL; }
+        public override int Show() { Visible = true; return VSConstants.S_OK; }
+        public override int ShowNoActivate() { Visible = true; return VSConstants.S_OK; }
+        public override int Hide() { Visible = false; return VSConstants.S_OK; }
+        public override int IsVisible() { return Visible ? VSConstants.S_OK : VSConstants.S_FALSE; }
     }
 }

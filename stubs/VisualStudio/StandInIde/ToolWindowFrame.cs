@@ -8,7 +8,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 
 namespace VisualStudioStandIn
 {
-    internal sealed class ToolWindowFrame : IVsWindowFrame
+    internal sealed class ToolWindowFrame : WindowFrame
     {
         private bool closing;
 
@@ -49,26 +49,35 @@ namespace VisualStudioStandIn
             Form.Dispose();
         }
 
-        public int Show()
+        public override int Show()
         {
             Form.Show();
             Form.Activate();
             return VSConstants.S_OK;
         }
 
-        public int ShowNoActivate()
+        public override int ShowNoActivate()
         {
             Form.Show();
             return VSConstants.S_OK;
         }
 
-        public int Hide()
+        public override int Hide()
         {
             Form.Hide();
             return VSConstants.S_OK;
         }
 
-        public int IsVisible() { return Form.Visible ? VSConstants.S_OK : VSConstants.S_FALSE; }
+        public override int IsVisible() { return Form.Visible ? VSConstants.S_OK : VSConstants.S_FALSE; }
+    }
+
+    // What every frame of this stand-in answers alike: an MDI frame; the rest is not called by the package.
+    internal abstract class WindowFrame : IVsWindowFrame
+    {
+        public abstract int Show();
+        public abstract int ShowNoActivate();
+        public abstract int Hide();
+        public abstract int IsVisible();
 
         // Matches [ProvideToolWindow(Style = VsDockStyle.MDI)]: the package then calls Show().
         public int GetProperty(int propid, out object pvar)

@@ -15,11 +15,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void UnbindingTheSolutionClearsItsSolutionSectionAndGlyphs()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
-
                 ide.Begin("cmd BindUnbindSettings");
                 ide.Click(Title, "Demo");
                 ide.Click(Title, "Unbind");
@@ -38,10 +35,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void BrowsingForAnotherRepositoryBindsTheProjectThere()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 demo.Answer("repository", "Mainline/Elsewhere");
 
                 ide.Begin("cmd BindUnbindSettings");
@@ -82,11 +77,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void CancelKeepsTheBindings()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
-
                 ide.Begin("cmd BindUnbindSettings");
                 ide.Click(Title, "Demo");
                 ide.Click(Title, "Unbind");
@@ -109,10 +101,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         {
             Demo demo = new Demo();
             string work = Path.Combine(demo.Root, "Work");
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 demo.Answer("open_directory", work);
 
                 Assert.Contains(ide.Run("cmd OpenFromSurround"), line => line == "opened " + work + "/Demo.sln (ProjA\\ProjA.csproj, ProjB\\ProjB.csproj)");
@@ -128,10 +118,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void AFolderWithoutAControlledSolutionIsReportedAndTheSolutionStaysOpen()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 demo.Answer("open_directory", Path.Combine(demo.Root, "Work"));
                 demo.Answer("open_repository", "Mainline/Demo/ProjA");
 

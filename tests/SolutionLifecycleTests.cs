@@ -29,11 +29,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void AnotherProviderCannotTakeOverWhileItemsAreUnderSurround()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
-
                 ide.Begin("scc off");
                 Assert.StartsWith("error: refused", ide.End().Last());
                 Assert.Contains(ide.Run("status 0x116"), line => line.Contains(" visible"));
@@ -50,10 +47,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void CommandLineBuildOfAControlledSolutionNeitherConnectsNorTouchesIt()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
             }
             string sln = File.ReadAllText(demo.PathOf("Demo.sln"));
 
@@ -75,10 +70,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void BindingsAreSavedInTheSlnAndRestoredWhenTheSolutionIsOpenedAgain()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
             }
 
             string[] sln = File.ReadAllLines(demo.PathOf("Demo.sln")).Select(line => line.Trim()).ToArray();
@@ -118,10 +111,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         {
             Demo demo = new Demo();
             demo.Answer("user", "bob");
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 ide.Run("select ProjB/B.cs");
                 ide.RunAnswering("cmd CheckOut", "Check Out", "Check Out");
             }
@@ -151,10 +142,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         {
             Demo demo = new Demo();
             demo.Answer("connect", "cancel");
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 Assert.Contains(ide.Output(), line => line == "Connect | Error | Operation aborted due to user cancel or previous errors");
                 Assert.False(Directory.Exists(Path.Combine(demo.Repository, "branches", "Mainline")));
 
@@ -179,10 +168,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void ClosingDisconnectsSoTheNextOpeningConnectsAnew()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 ide.Run("close");
                 ide.Run("open");
 
@@ -195,10 +182,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void CloseIsRefusedWhileABackgroundRefreshRuns()
         {
             Demo demo = new Demo();
-            using (Ide ide = demo.Start())
+            using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("select .");
-                ide.Run("cmd AddSolution");
                 ide.Begin("options");
                 ide.Click("Options - Source Control - Environment Settings", "Perform background status updates");
                 ide.Click("Options - Source Control - Environment Settings", "OK");

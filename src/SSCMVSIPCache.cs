@@ -2073,7 +2073,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					{
 						ConnectionTimerReset();
 						String projectDirectory = fileSelected.ToString();
-						this.OpenControlledProjectsInLocalDirectory(projectDirectory, pWindow);
+						if (this.OpenControlledProjectsInLocalDirectory(projectDirectory, pWindow))
+						{
+							this.SetOrClearSolutionProperties();
+						}
 						outWin.AppendStatusMessage("Open project from Surround", "OK", "Opened " + fileSelected.ToString() + " successfully.");
 					}
 					else

@@ -155,6 +155,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 Assert.Contains("Checked in", ide.Glyph("Lib/L.cs"));
                 Assert.Contains(ide.Output(), line => line.StartsWith("Open project from Surround | OK | Opened ") && line.EndsWith(@"\Demo\Lib successfully."));
                 Assert.Equal("class L {}\n", demo.Read("Lib/L.cs"));
+
+                // The solution remembers the project.
+                ide.Run("close");
+                ide.Run("open");
+                Assert.Contains("Checked in", ide.Glyph("Lib/L.cs"));
             }
         }
 

@@ -83,6 +83,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
+                // A No keeps the file and decides nothing for the next removal, which asks again.
+                ide.RunAnswering("remove ProjB/B.cs", "Surround SCM", "No");
                 ide.RunAnswering("remove ProjA/A.cs", "Surround SCM", "Yes");
 
                 Assert.Contains("Remove processing complete.", ide.Output());
@@ -91,6 +93,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Assert.True(Controlled.IsRemoved(demo, "ProjA/A.cs"));
             Assert.False(File.Exists(demo.PathOf("ProjA/A.cs")));
             Assert.False(Controlled.IsRemoved(demo, "ProjB/B.cs"));
+            Assert.True(File.Exists(demo.PathOf("ProjB/B.cs")));
         }
 
         // One answer covers every file of a bulk removal, across projects.

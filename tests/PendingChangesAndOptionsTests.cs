@@ -166,6 +166,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("edit ProjB/B.cs \"// b\"");
                 Steps.PendingChanges(ide, lines => lines.Row("[x] A.cs") && lines.Row("[x] B.cs"));
                 File.Delete(demo.PathOf("ProjA/A.cs"));
+                ide.Run("select ProjA/A.cs");
+                ide.Run("cmd SurroundRefresh");
+                Steps.PendingChanges(ide, lines => lines.Row("[x] A.cs | File not available |"));
                 ide.Run("window 1 click \"Flat View\"");
                 ide.Run("window 1 select A.cs B.cs");
 

@@ -761,7 +761,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                                     // does this file actually exist?
                                                     // if file exist in Raven fileinfo.Exists is false when it shouldn't be
-                                                    if (node.Property == NodeProperty.Add && !fileInfo.Exists)
+                                                    if (node.Type == SSCMVSIPNode.NodeType.Leaf && !fileInfo.Exists)
                                                     {
                                                         node.Text2 = "File not available";
                                                         statusField1.Text = "File not available";
@@ -1285,7 +1285,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                                 // does this file actually exist?
                                                 // if file exist in Raven fileinfo.Exists is false when it shouldn't be
-                                                if (node.Property == NodeProperty.Add && !fileInfo.Exists)
+                                                if (node.Type == SSCMVSIPNode.NodeType.Leaf && !fileInfo.Exists)
                                                 {
                                                     node.Text2 = "File not available";
                                                     statusField1.Text = "File not available";

@@ -1648,6 +1648,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             // assume S_OK
             pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveOK;
+            if (!_bulkOperation_IsAllowed)
+            {
+                _bulkOperation_PromptResult = -1;
+            }
             if (rgResults != null)
             {
                 for (int i = 0; i < cFiles; i++)

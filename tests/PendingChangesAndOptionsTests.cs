@@ -93,8 +93,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 Assert.Contains("list Name | Change Type | Folder | Modified Time", flat);
                 Assert.True(flat.Row("[x] A.cs | Content |") && flat.Row("[x] New.cs | Newly added file |"), string.Join("\n", flat));
 
-                ide.Run("window 1 select A.cs New.cs");
-                ide.Run("window 1 click \"Check In\"");
+                // Checked in from the solution node, the window empties itself.
+                ide.Run("select .");
+                ide.RunAnswering("cmd CheckIn", "Check In", "Check In");
 
                 List<string> output = ide.Output();
                 Assert.Contains(output, line => line.StartsWith("Check In | OK |") && line.EndsWith(@"ProjA\A.cs."));

@@ -266,14 +266,15 @@ quit                       close the solution and exit";
 
         private string FilePath(string relative) => Paths.Combine(SolutionDir, relative);
 
-        // . or the .sln name: the solution node; ProjA or ProjA/ProjA.csproj: the project node; ProjA/Sub/File.cs: an item.
+        // . or the .sln name: the solution node (as Visual Studio hands it over: no hierarchy, VSITEMID_ROOT); ProjA or
+        // ProjA/ProjA.csproj: the project node; ProjA/Sub/File.cs: an item.
         private Tuple<IVsHierarchy, uint, Project, Item> Node(string spec)
         {
             string dir = SolutionDir;
             string s = Paths.In(spec).Trim('/');
             if (s == "." || s.Length == 0 || string.Equals(s, Path.GetFileName(ide.Solution.SlnPath), StringComparison.OrdinalIgnoreCase) || string.Equals(s, ide.Solution.Name, StringComparison.OrdinalIgnoreCase))
             {
-                return Tuple.Create((IVsHierarchy)ide.Solution, VSConstants.VSITEMID_ROOT, (Project)null, (Item)null);
+                return Tuple.Create((IVsHierarchy)null, VSConstants.VSITEMID_ROOT, (Project)null, (Item)null);
             }
             int slash = s.IndexOf('/');
             Project project = ide.Solution.ProjectOfFolder(slash < 0 ? s : s.Substring(0, slash)) ?? throw new CommandException("no project " + spec);

@@ -49,6 +49,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 
                 Assert.Contains("Checked in", ide.Glyph("ProjA/A.cs"));
                 Assert.Contains("Pending add", ide.Glyph("ProjB/B.cs"));
+                // The .sln was checked out before it was written, so a Get keeps the new binding.
+                Assert.NotNull(Steps.CheckOut(demo, "Demo.sln"));
+                ide.Run("select .");
+                ide.Run("cmd GetLatestRecursive");
                 string sln = File.ReadAllText(demo.PathOf("Demo.sln"));
                 Assert.Matches(@"SurroundSCMIntegrationProjectPath\d = Mainline/Elsewhere", sln);
                 Assert.Contains("GlobalSection(SccLocation ProjB\\ProjB.csproj)", sln);

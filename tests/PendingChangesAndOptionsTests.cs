@@ -401,6 +401,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             {
                 ide.Run("close");
                 demo.Answer("connect", "cancel");
+                File.SetAttributes(demo.PathOf("ProjB/B.cs"), FileAttributes.Normal);
                 ide.Begin("open");
                 // Every call that needs the connection asks again (here the two refreshes of the open, then the edit's).
                 ide.Click(Title, "No");
@@ -408,6 +409,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.End();
 
                 Assert.True(demo.IsReadOnly("ProjA/A.cs"));
+                // Disconnected glyphs: a read-only file shows checked in, a writable one editable.
+                Assert.Contains("STATEICON_CHECKEDIN", ide.Glyph("ProjA/A.cs"));
+                Assert.Contains("STATEICON_EDITABLE", ide.Glyph("ProjB/B.cs"));
                 ide.Begin("edit ProjA/A.cs \"// offline\"");
                 ide.Click(Title, "No");
                 Assert.Contains(ide.End(), line => line.StartsWith("verdict QER_EditOK"));

@@ -359,10 +359,11 @@ quit                       close the solution and exit";
         {
             SolutionDir.ToString();
             // As Solution Explorer: the SCC tooltip is asked only for the nodes of project hierarchies; the solution
-            // node shows its StateIconIndex glyph and no tip.
+            // node shows its StateIconIndex glyph and no tip. An item shown for the first time asks for its glyph.
             Out.WriteLine(Path.GetFileName(ide.Solution.SlnPath) + "  " + GlyphName(Convert.ToInt32(ide.Solution.StateIcon ?? 0)));
             foreach (Project project in ide.Solution.Projects)
             {
+                project.AskGlyphs(project.Items().Where(i => !i.HasGlyph && (i.Id == Project.Root || !i.IsFolder)).ToList());
                 foreach (Item item in project.Items())
                 {
                     Out.WriteLine(project.RelativeName(item) + (item.IsFolder && item.Id != Project.Root ? "/" : "") + "  " + GlyphName((int)item.Glyph) + "  tip=\"" + Tip(project, item.Id) + "\"");

@@ -21,6 +21,7 @@ namespace VisualStudioStandIn
         public readonly List<Item> Children = new List<Item>();
         public VsStateIcon Glyph;
         public uint SccStatus;
+        public bool HasGlyph;
     }
 
     internal sealed class Project : IVsHierarchy, IVsProject2, IVsSccProject2
@@ -291,20 +292,7 @@ namespace VisualStudioStandIn
             if (cAffectedNodes == 0)
             {
                 // As Visual Studio does: ask the active provider for the glyphs of all items.
-                List<Item> all = Items().Where(i => i.Id == Root || !i.IsFolder).ToList();
-                VsStateIcon[] glyphs = ide.Scc.GetGlyphs(all.Select(i => Paths.Out(PathOf(i))).ToArray(), out uint[] status);
-                if (glyphs == null)
-                {
-                    return VSConstants.S_OK;
-                }
-                lock (Solution.ModelLock)
-                {
-                    for (int i = 0; i < all.Count; i++)
-                    {
-                        all[i].Glyph = glyphs[i];
-                        all[i].SccStatus = status[i];
-                    }
-                }
+                AskGlyphs(Items().Where(i => i.Id == Root || !i.IsFolder).ToList());
                 return VSConstants.S_OK;
             }
             lock (Solution.ModelLock)
@@ -315,10 +303,30 @@ namespace VisualStudioStandIn
                     {
                         item.Glyph = rgsiNewGlyphs[i];
                         item.SccStatus = rgdwNewSccStatus != null ? rgdwNewSccStatus[i] : 0;
+                        item.HasGlyph = true;
                     }
                 }
             }
             return VSConstants.S_OK;
+        }
+
+        // The active provider's glyphs for these items (GetSccGlyph), as Solution Explorer asks when it first shows them.
+        public void AskGlyphs(List<Item> asked)
+        {
+            VsStateIcon[] glyphs = ide.Scc.GetGlyphs(asked.Select(i => Paths.Out(PathOf(i))).ToArray(), out uint[] status);
+            if (glyphs == null)
+            {
+                return;
+            }
+            lock (Solution.ModelLock)
+            {
+                for (int i = 0; i < asked.Count; i++)
+                {
+                    asked[i].Glyph = glyphs[i];
+                    asked[i].SccStatus = status[i];
+                    asked[i].HasGlyph = true;
+                }
+            }
         }
 
         // As Visual Studio's project systems (MPF ProjectNode) do: only stores the strings (into the .sln at once). The

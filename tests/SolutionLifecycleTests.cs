@@ -170,11 +170,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
+                // A removed project leaves the glyphs and the Pending Changes window until the solution opens again.
+                ide.Run("edit ProjB/B.cs");
+                Steps.PendingChanges(ide, lines => lines.Row("[x] B.cs"));
+                ide.Run("removeproject ProjB");
+                Assert.DoesNotContain(ide.Run("glyphs"), line => line.StartsWith("ProjB"));
+                Steps.PendingChanges(ide, lines => !lines.Row("[x] B.cs"));
+
                 ide.Run("close");
                 ide.Run("open");
 
                 Assert.Equal(2, ide.Output().Count(line => line.StartsWith("Connect | OK |")));
                 Assert.Contains("Checked in", ide.Glyph("ProjA/A.cs"));
+                Assert.Contains("Checked out", ide.Glyph("ProjB/B.cs"));
             }
         }
 

@@ -27,6 +27,7 @@ save [<file> ...]          save documents (query-save); none: all dirty document
 add <file> [<text>]        add a new file to a project
 rename <file> <new name>   rename a file
 remove <file> ...          remove files
+removeproject <name>       remove a project from the solution (its folder stays; it is back on the next open)
 glyphs                     glyphs of every node, tooltips of the project nodes
 windows                    list the window frames (and the rows of the lists in shown tool windows)
 window <n> show|hide       show or hide a frame
@@ -191,6 +192,7 @@ quit                       close the solution and exit";
                     case "save": ide.Documents.Save(args.Count == 0 ? ide.Documents.All : args.Select(a => ide.Documents.Find(FilePath(a)) ?? throw new CommandException("not open: " + a)).ToList()).OrFail("not all documents were saved"); break;
                     case "add": Add(args); break;
                     case "rename": Rename(args); break;
+                    case "removeproject": ide.RemoveProject(ide.Solution.ProjectOfFolder(Arg(args, 0, "project")) ?? throw new CommandException("no project " + args[0])).OrFail("remove vetoed"); break;
                     case "remove": Out.WriteLine("removed " + ide.Tpd.Remove(args.Select(a => FileItem(a)).ToList()) + " file(s)"); break;
                     case "glyphs": Glyphs(); break;
                     case "windows": Windows(); break;

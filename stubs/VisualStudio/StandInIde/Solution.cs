@@ -65,6 +65,14 @@ namespace VisualStudioStandIn
             }
         }
 
+        public void RemoveProject(Project project)
+        {
+            lock (ModelLock)
+            {
+                projects.Remove(project);
+            }
+        }
+
         public void Clear()
         {
             lock (ModelLock)

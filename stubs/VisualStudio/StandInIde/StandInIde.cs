@@ -297,6 +297,30 @@ namespace VisualStudioStandIn
             return true;
         }
 
+        // ---- `removeproject`: a project removed from the solution (its folder stays; it is back on the next open) ----
+
+        internal bool RemoveProject(Project project)
+        {
+            int cancel = 0;
+            foreach (IVsSolutionEvents sink in Solution.Sinks())
+            {
+                Try("OnQueryCloseProject", () => sink.OnQueryCloseProject(project, 1, ref cancel));
+            }
+            if (cancel != 0)
+            {
+                return false;
+            }
+            FireSolutionEvent("OnBeforeCloseProject", s => s.OnBeforeCloseProject(project, 1));
+            if (project.Registered)
+            {
+                Scc.UnregisterProject(project);
+            }
+            Solution.RemoveProject(project);
+            Selection.Forget(project.Items().Select(i => Tuple.Create((IVsHierarchy)project, i.Id)).ToList());
+            Out.WriteLine("removed project " + project.UniqueName);
+            return true;
+        }
+
         // ---- SaveSolutionElement: Save All ----
 
         internal bool SaveAll()

@@ -68,11 +68,13 @@ quit                       close the solution and exit";
         private TextWriter Out => ide.Out;
 
         // The reader thread hands each line to the UI thread; the end of input means `quit`. A timer also picks lines
-        // up, since Mono's WinForms can lose a BeginInvoke wake-up made before the message loop runs.
+        // up, since Mono's WinForms can lose a BeginInvoke wake-up made before the message loop runs. It posts the pump
+        // rather than running it: Mono does not tick a timer again while its tick runs, and a dialog's line may wait
+        // for the dialog a command opens.
         public void Start()
         {
             System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer { Interval = 50 };
-            poll.Tick += (s, e) => Pump();
+            poll.Tick += (s, e) => mainForm.BeginInvoke(new Action(Pump));
             poll.Start();
             Thread reader = new Thread(() =>
             {
@@ -100,7 +102,7 @@ quit                       close the solution and exit";
         {
             while (!quitting && incoming.TryDequeue(out string line))
             {
-                Arrive(ReferenceEquals(line, EndOfInputMark) ? null : line);
+                queue.Enqueue(ReferenceEquals(line, EndOfInputMark) ? null : line);
             }
             Drain();
         }
@@ -113,27 +115,22 @@ quit                       close the solution and exit";
             busy = false;
         }
 
-        // While a command runs (say, inside a modal dialog's loop) only `dialogs` and `click` run at once.
-        private void Arrive(string line)
-        {
-            if (quitting)
-            {
-                return;
-            }
-            string verb = line == null ? "" : Words(line).FirstOrDefault() ?? "";
-            if (busy && (verb == "dialogs" || verb == "click" || verb == "type" || verb == "choose"))
-            {
-                Execute(line);
-                return;
-            }
-            queue.Enqueue(line);
-            Drain();
-        }
-
+        // Lines run in the order typed. While a command runs, only a `dialogs`, `click`, `type` or `choose` line runs
+        // ahead of it: when it is the next line and a modal dialog (the command's own) is open.
         private void Drain()
         {
-            while (!busy && !quitting && queue.Count > 0)
+            while (!quitting && queue.Count > 0)
             {
+                if (busy)
+                {
+                    string verb = queue.Peek() == null ? "" : Words(queue.Peek()).FirstOrDefault() ?? "";
+                    if (!(verb == "dialogs" || verb == "click" || verb == "type" || verb == "choose") || ModalForms().Count == 0)
+                    {
+                        return;
+                    }
+                    Execute(queue.Dequeue());
+                    continue;
+                }
                 string line = queue.Dequeue();
                 busy = true;
                 if (line == null)

@@ -110,12 +110,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void GlyphAndTooltipFollowEachFileStatus()
         {
             Demo demo = new Demo();
+            demo.Write("ProjB/C.cs", "class C {}\n");
             demo.Answer("user", "bob");
             using (Ide ide = Controlled.Start(demo))
             {
                 ide.Run("select ProjB/B.cs");
                 ide.RunAnswering("cmd CheckOut", "Check Out", "Check Out");
             }
+            File.AppendAllText(Path.Combine(Controlled.Record(demo, "ProjB/C.cs"), "meta"), "out\tbob\t1\t1\n");
 
             demo.Answer("user", "carol");
             using (Ide ide = demo.Start())
@@ -127,6 +129,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 AssertGlyph(ide, "ProjA/Sub/S.cs", "STATEICON_CHECKEDIN 1", "Checked in");
                 AssertGlyph(ide, "ProjA/A.cs", "STATEICON_CHECKEDOUT 2", "Checked out");
                 AssertGlyph(ide, "ProjB/B.cs", "STATEICON_CHECKEDOUTSHAREDOTHER 9", "Checked out by another user");
+                AssertGlyph(ide, "ProjB/C.cs", "STATEICON_CHECKEDOUTEXCLUSIVEOTHER 10", "Checked out exclusively by another user");
                 AssertGlyph(ide, "ProjA/N.cs", "custom 12", "Pending add");
             }
         }

@@ -1601,10 +1601,11 @@ static int do_query_info(int n, char **files, int *status)
             int s = ST_CONTROLLED;
             int mine = find_out(&f.m, user);
             if (mine >= 0) s |= ST_OUTBYUSER;
-            if (f.m.nouts > (mine >= 0 ? 1 : 0)) s |= ST_OUTOTHER;
-            if (f.m.nouts > 1) s |= ST_OUTMULTIPLE;
             for (int j = 0; j < f.m.nouts; j++)
                 if (f.m.outs[j].exclusive) s |= ST_OUTEXCLUSIVE;
+            /* another user's exclusive check-out is reported with the exclusive flag alone */
+            if (f.m.nouts > (mine >= 0 ? 1 : 0) && !(s & ST_OUTEXCLUSIVE)) s |= ST_OUTOTHER;
+            if (f.m.nouts > 1) s |= ST_OUTMULTIPLE;
             if (mine >= 0 && is_file(f.local) && !local_equals_version(f.local, f.rec, f.m.outs[mine].base))
                 s |= ST_MODIFIED;
             status[i] = s;

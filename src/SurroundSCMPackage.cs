@@ -1582,7 +1582,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
         }
 
-        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, out string strStatus, out string strBranch, out string strRepository)
+        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, string strStatus, string strBranch, string strRepository)
         {
             try
             {
@@ -1590,7 +1590,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
             catch (Exception exception)
             {
-                strStatus = strBranch = strRepository = string.Empty; HandleException(exception);
+                HandleException(exception);
             }
         }
 

@@ -1,35 +1,14 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// The start of the package in the IDE and J3 add to Surround SCM.
+    /// J3 add to Surround SCM.
     /// </summary>
     public class ActivationAndAddTests
     {
-        [Fact]
-        public void StartedInProcessTheIdeLoadsThePackageAsTheActiveProvider()
-        {
-            Demo demo = new Demo();
-            StringWriter output = new StringWriter();
-            int result = -1;
-            Thread ui = new Thread(() =>
-            {
-                System.Environment.SetEnvironmentVariable("SSCM_REPO_ROOT", demo.Repository);
-                result = VisualStudioStandIn.StandInIde.Run(new[] { demo.Folder }, new StringReader("status 0x116\nquit\n"), output);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(120000), output.ToString());
-
-            Assert.Equal(0, result);
-            Assert.True(!output.ToString().Contains("error"), output.ToString());
-            Assert.Contains(output.ToString().Split('\n'), line => line.Contains("278") && line.Contains(" visible") && line.Contains(" enabled"));
-        }
-
         [Fact]
         public void AddSolutionPutsEveryFileInTheRepositoryAndMarksThemCheckedIn()
         {

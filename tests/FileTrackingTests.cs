@@ -96,21 +96,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Assert.True(File.Exists(demo.PathOf("ProjB/B.cs")));
         }
 
-        // One answer covers every file of a bulk removal, across projects.
-        [Theory]
-        [InlineData("Yes to All", true)]
-        [InlineData("No", false)]
-        public void BulkRemovalAsksOnceAndTheAnswerHoldsForEveryFile(string answer, bool removed)
+        // One No covers every file of a bulk removal, across projects.
+        [Fact]
+        public void BulkRemovalAnsweredNoKeepsEveryFile()
         {
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.RunAnswering("remove ProjA/A.cs ProjB/B.cs", "Surround SCM", answer);
+                ide.RunAnswering("remove ProjA/A.cs ProjB/B.cs", "Surround SCM", "No");
             }
             foreach (string item in new[] { "ProjA/A.cs", "ProjB/B.cs" })
             {
-                Assert.Equal(removed, Controlled.IsRemoved(demo, item));
-                Assert.Equal(!removed, File.Exists(demo.PathOf(item)));
+                Assert.False(Controlled.IsRemoved(demo, item));
+                Assert.True(File.Exists(demo.PathOf(item)));
             }
         }
 

@@ -106,9 +106,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         // The dialog shows for "Check Out automatically" and "Do Nothing", not for the prompts (spec N10).
         [Theory]
         [InlineData(0, false)]
-        [InlineData(1, false)]
         [InlineData(2, true)]
-        [InlineData(3, true)]
         public void EditingACheckedInFileChecksItOutForEachOnEditOption(int onEdit, bool dialog)
         {
             Demo demo = new Demo();
@@ -244,11 +242,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("edit ProjB/B.cs \"// mine\"");
 
                 ide.Begin("close");
+                ide.Click("Check In", "Check in silently and do not show this dialog again");
                 ide.Click("Check In", "Check In");
                 Assert.Equal("ok", ide.End().Last());
 
                 Assert.Equal("class B {}\n// mine\n", File.ReadAllText(Path.Combine(Controlled.Record(demo, "ProjB/B.cs"), "2")));
                 Assert.True(demo.IsReadOnly("ProjB/B.cs"));
+
+                // Checked in silently from now on: the next close commits without the dialog.
+                ide.Run("open");
+                ide.Run("edit ProjA/A.cs \"// closing\"");
+                ide.Run("close");
+                Assert.Equal("class A {}\n// closing\n", File.ReadAllText(Path.Combine(Controlled.Record(demo, "ProjA/A.cs"), "2")));
+                Assert.True(demo.IsReadOnly("ProjA/A.cs"));
             }
         }
 

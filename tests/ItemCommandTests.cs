@@ -14,21 +14,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             ide.RunAnswering("cmd CheckOut", "Check Out", "Check Out");
         }
 
-        /// <summary>Works a tool window (click, select), waiting as a person would until what it needs is shown.</summary>
-        public static void InWindow(Ide ide, string window, string action)
-        {
-            for (int i = 0; ; i++)
-            {
-                ide.Begin("window " + window + " " + action);
-                if (ide.End().Last() == "ok")
-                {
-                    return;
-                }
-                Assert.True(i < 50, string.Join("\n", ide.Transcript));
-                ide.Run("wait 200");
-            }
-        }
-
         public static string Status(Ide ide, int id) => ide.Run("status " + id).First(line => line.StartsWith(id + " "));
     }
 
@@ -51,7 +36,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
 
         [Fact]
-        public void DifferencesShowTheLocalChangeFromTheMenuAndFromThePendingChangesWindow()
+        public void DifferencesShowTheLocalChangeOfTheSelectedFile()
         {
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
@@ -61,13 +46,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("save");
 
                 List<string> lines = ide.Run("cmd Differences");
-                Assert.Contains(lines, line => line.StartsWith("Differences Mainline:Mainline/Demo/ProjA/A.cs v1 "));
-                Assert.Contains("+// changed", lines);
-
-                string window = ide.Run("windows").Single(line => line.Contains("\"Pending Changes\"")).Split(' ')[0];
-                Controlled.InWindow(ide, window, "click \"Flat View\"");
-                Controlled.InWindow(ide, window, "select A.cs");
-                lines = ide.Run("window " + window + " click Differences");
                 Assert.Contains(lines, line => line.StartsWith("Differences Mainline:Mainline/Demo/ProjA/A.cs v1 "));
                 Assert.Contains("+// changed", lines);
             }

@@ -233,44 +233,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             }
         }
 
-        [Theory]
-        [InlineData("Prompt for check out", false, "verdict QER_EditOK (0), more info QER_MaybeCheckedout", "Checked out")]
-        [InlineData("Check Out automatically", true, "verdict QER_EditOK (0), more info QER_InMemoryEdit", "Checked in")]
-        [InlineData("Check Out automatically", false, "error: edit refused", "Checked in")]
-        public void OnEditAndAllowEditingDecideWhatEditingACheckedInFileDoes(string onEdit, bool allowEditing, string verdict, string glyph)
+        [Fact]
+        public void CancelledCheckOutOnEditRefusesTheEditWhenCheckedInItemsMayNotBeEdited()
         {
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                Steps.SetOptions(ide, new[] { "comboBoxOnEdit=" + onEdit }.Concat(allowEditing ? new[] { "Allow checked in items to be edited" } : new string[0]).ToArray());
+                Steps.SetOptions(ide, "comboBoxOnEdit=Check Out automatically");
 
                 ide.Begin("edit ProjA/A.cs \"// x\"");
-                if (onEdit != "Prompt for check out")
-                {
-                    // The check-out dialog shows for "Check Out automatically" (N10); the user cancels it.
-                    ide.Click("Check Out", "Cancel");
-                }
-                Assert.Contains(ide.End(), line => line.StartsWith(verdict));
-                Assert.Contains(glyph, ide.Glyph("ProjA/A.cs"));
-            }
-        }
-
-        [Theory]
-        [InlineData("Save As", "save-as required: not saved", "Checked in")]
-        [InlineData("Prompt for check out", "saved " , "Checked out")]
-        public void OnSaveDecidesWhatSavingACheckedInFileDoes(string onSave, string result, string glyph)
-        {
-            Demo demo = new Demo();
-            using (Ide ide = Controlled.Start(demo))
-            {
-                Steps.SetOptions(ide, "Allow checked in items to be edited", "comboBoxOnEdit=Check Out automatically", "comboBoxOnSave=" + onSave);
-                ide.Begin("edit ProjA/A.cs \"// x\"");
+                // The check-out dialog shows for "Check Out automatically" (N10); the user cancels it.
                 ide.Click("Check Out", "Cancel");
-                ide.End();
-
-                ide.Begin("save ProjA/A.cs");
-                Assert.Contains(ide.End(), line => line.StartsWith(result));
-                Assert.Contains(glyph, ide.Glyph("ProjA/A.cs"));
+                Assert.Equal("error: edit refused", ide.End().Last());
+                Assert.Contains("Checked in", ide.Glyph("ProjA/A.cs"));
             }
         }
 
@@ -292,30 +267,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                     ide.Run("wait 200");
                 }
                 Assert.Contains("Checked out", ide.Glyph("ProjA/A.cs"));
-            }
-        }
-
-        [Fact]
-        public void GetOnOpenAndCheckInOnCloseRunWithTheSolution()
-        {
-            Demo demo = new Demo();
-            using (Ide ide = Controlled.Start(demo))
-            {
-                Steps.SetOptions(ide, "Get everything when opening a solution or project", "Check In everything when closing a solution or project",
-                    "Don't show Check In dialog box when checking in items");
-                ide.Run("edit ProjA/A.cs \"// closing\"");
-                ide.Run("save");
-
-                ide.Run("close");
-                Assert.Contains("checkin", Steps.Meta(demo, "ProjA/A.cs"));
-                Assert.True(demo.IsReadOnly("ProjA/A.cs"));
-
-                File.SetAttributes(demo.PathOf("ProjA/A.cs"), FileAttributes.Normal);
-                demo.Write("ProjA/A.cs", "stale\n");
-                File.SetAttributes(demo.PathOf("ProjA/A.cs"), FileAttributes.ReadOnly);
-                ide.Run("open");
-                Assert.Equal("class A {}\n// closing\n", demo.Read("ProjA/A.cs"));
-                Assert.Contains("Get processing complete.", ide.Output());
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			this.AutoScaleDimensions = new System.Drawing.SizeF( 6F, 13F );
 			this.ClientSize = new System.Drawing.Size( 703, 432 );
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Name = "SSCMVSIPUndoCheckOutDialog";
+			this.Name = "SSCMVSIPCheckInDialog";
 			this.ResumeLayout( false );
 			this.PerformLayout();
 

@@ -10,7 +10,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
     public class SSCMVSIPIgnoredFileManager
     {
         #region Private Members
-        private string[] _patterns = new string[0];
+        private Regex[] _patterns = new Regex[0];
         #endregion
 
         #region Public Members
@@ -20,7 +20,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// </summary>
         public void SetIgnoredFileSettings(string extensions, string names)
         {
-            _patterns = (extensions + "\n" + names).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = (extensions + "\n" + names).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            _patterns = Array.ConvertAll(lines, line => new Regex("^" + Regex.Escape(line.Trim()).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase));
         }
 
         /// <summary>
@@ -57,10 +58,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         private bool Matches(string name)
         {
-            foreach (string pattern in _patterns)
+            foreach (Regex pattern in _patterns)
             {
-                string regex = "^" + Regex.Escape(pattern.Trim()).Replace("\\*", ".*").Replace("\\?", ".") + "$";
-                if (name.Length > 0 && Regex.IsMatch(name, regex, RegexOptions.IgnoreCase))
+                if (name.Length > 0 && pattern.IsMatch(name))
                 {
                     return true;
                 }

@@ -58,9 +58,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         private bool Matches(string name)
         {
+            if (name.Length == 0)
+            {
+                return false;
+            }
+
             foreach (Regex pattern in _patterns)
             {
-                if (name.Length > 0 && pattern.IsMatch(name))
+                if (pattern.IsMatch(name))
                 {
                     return true;
                 }

@@ -273,6 +273,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Click("Surround SCM", "OK");
                 ide.End();
 
+                // A checked-out file is listed as a content change, not as a new file, even when it is missing.
+                Assert.Contains(ide.Transcript, line => line.StartsWith("  item checked A.cs | Content |"));
                 Assert.False(File.Exists(Path.Combine(Controlled.Record(demo, "ProjA/A.cs"), "2")));
                 Assert.DoesNotContain(ide.Output(), line => line.StartsWith("Check In |"));
             }

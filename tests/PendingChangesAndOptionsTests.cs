@@ -148,6 +148,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 ide.Run("window 1 open New.cs");
                 Assert.Contains(ide.Run("windows"), line => line.Contains("document " + demo.PathOf("ProjB/New.cs") + " visible"));
 
+                // An unchecked row leaves its folder unchecked, and it is undone when selected.
+                ide.Run("window 1 check A.cs");
+                ide.Run("window 1 click \"Tree View\"");
+                Assert.True(ide.Run("window 1 controls").Row("[ ] Files below 'ProjA'"), string.Join("\n", ide.Transcript));
+                ide.Run("window 1 click \"Flat View\"");
                 ide.Run("window 1 select A.cs");
                 ide.Run("window 1 click \"Undo Check Out\"");
                 Assert.Equal("class A {}\n", demo.Read("ProjA/A.cs"));

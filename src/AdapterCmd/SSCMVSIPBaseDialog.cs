@@ -405,6 +405,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                     node.Text = filePart;
                                                     node.Path = directoryPart;
                                                     node.Type = SSCMVSIPNode.NodeType.Leaf;
+                                                    node.Property = NodeProperty.Add;
 
                                                     switch (DialogType) {
                                                         case SSCMVSIPCommandType.cmdCheckIn:
@@ -427,7 +428,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                     }
                                                     node.Text3 = directoryPart;
                                                     node.Text4 = info.LastWriteTime.ToString();
-                                                    node.Property = NodeProperty.Add;
                                                     try {
                                                         if (((int)fileProperty) < imageList.Images.Count) {
                                                             node.Image = imageList.Images[(int)fileProperty];
@@ -519,7 +519,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
             foreach (SSCMVSIPListViewItem item in list) {
                 _listView.Items.Add(item);
             }
-            _listView.PerformLayout();
+            _listView.ResumeLayout();
             _listView.EndUpdate();
         }
 
@@ -668,7 +668,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
             if (_columnSorter.Order == System.Windows.Forms.SortOrder.Ascending) {
                 foreach (System.Windows.Forms.ColumnHeader header in _listView.Columns) {
-                    if (header.DisplayIndex == this._columnSorter.SortColumn) {
+                    if (header.Index == this._columnSorter.SortColumn) {
                         header.ImageIndex = this._upArrowImageIndex;
                     } else {
                         header.ImageIndex = -1;
@@ -676,7 +676,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                 }
             } else if (_columnSorter.Order == System.Windows.Forms.SortOrder.Descending) {
                 foreach (System.Windows.Forms.ColumnHeader header in _listView.Columns) {
-                    if (header.DisplayIndex == this._columnSorter.SortColumn) {
+                    if (header.Index == this._columnSorter.SortColumn) {
                         header.ImageIndex = this._downArrowImageIndex;
                     } else {
                         header.ImageIndex = -1;
@@ -722,7 +722,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                 _treeView.EndUpdate();
             }
             DoUpdateButtonsEnabled();
-            _listView.EndUpdate();
         }
 
         // Event to set the tree and list views to the proper check state.

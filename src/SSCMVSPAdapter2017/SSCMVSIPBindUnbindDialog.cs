@@ -87,7 +87,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             foreach (ListViewItem item in _listView.SelectedItems)
             {
                 SSCMVSIPProjectBinding binding = (SSCMVSIPProjectBinding)item.Tag;
-                if (String.IsNullOrEmpty(binding.Repository))
+                if (String.IsNullOrEmpty(binding.Repository) && _cache != null)
                 {
                     // nothing to bind to yet, ask for the branch and repository first
                     _cache.SetBranchRepositoryForBinding(Handle, ref binding);

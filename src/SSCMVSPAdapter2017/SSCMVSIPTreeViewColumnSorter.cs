@@ -30,6 +30,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 				{
 					if ( nn1.Type != SSCMVSIPNode.NodeType.Folder && nn2.Type != SSCMVSIPNode.NodeType.Folder )
 						compareResult = string.Compare( nn1.Text, nn2.Text );
+					else
+						compareResult = ( nn1.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 ) - ( nn2.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 );
 				}
 				else if ( _mode.Equals( "Change Type" ) )
 				{

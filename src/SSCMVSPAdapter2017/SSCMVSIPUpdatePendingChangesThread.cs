@@ -76,6 +76,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             SSCMVSIPUpdatePendingChangeJob job;
             while ((job = _queue.Dequeue()) != null)
             {
+                _solutionCache = job.Cache;
                 if (_pendingWindow.InvokeRequired)
                 {
                     _pendingWindow.Invoke(new MarkPendingChangesToolWindowAsUpdatingAsync(DoMarkPendingChangesToolWindowAsUpdatingAsync));
@@ -1025,6 +1026,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 }
 
                 _pendingWindow.DoSetUpdateText(msg);
+                count++;
 
                 if (!_solutionCache.ProjectObjects.Contains(project))
                 {
@@ -1351,8 +1353,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 }
 
                 #endregion
-
-                count++;
             }
 
             foreach (SSCMVSIPNode node in uncheckedToBeDeletedNodes)
@@ -1434,13 +1434,12 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             SSCMVSIPUpdatePendingChangeJob job =
                 new SSCMVSIPUpdatePendingChangeJob(solution, projects, cache, fullRefresh);
 
-            _solutionCache = cache;
             _queue.Enqueue(job);
 
             // For bug #677480 : SSCMVSIPUpdatePendingChangesThread will not be instantiated for disconnected
             //                   workspaces
             if ((_provider.ProviderService.Active) &&
-                (_solutionCache.ConnectionStatus == SSCMVSIPConnectionStatus.validConnection) &&
+                (cache.ConnectionStatus == SSCMVSIPConnectionStatus.validConnection) &&
                 (!_running))
             {
                 QueueRunWorkerAsync(solution, projects);

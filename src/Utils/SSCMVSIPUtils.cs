@@ -32,6 +32,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     imageList.Images.Add(image);
                 }
+                tempImageList.Dispose();
             }
             catch (Exception ex)
             {

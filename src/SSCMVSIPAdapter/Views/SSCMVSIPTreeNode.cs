@@ -118,7 +118,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     {
                         duplicate = true;
                         //this nodes already existes
-                        return null;
+                        return root;
                     }
                 }
                 return root;

@@ -165,7 +165,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                _listView.Items.Add(item);
             }
 
-            _listView.PerformLayout();
+            _listView.ResumeLayout();
             _listView.EndUpdate();
          }
       }
@@ -265,14 +265,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
       internal delegate void UpdateButtonsEnabled ();
 
       internal void DoUpdateButtonsEnabled () {
-         // Always enable when done updated
-         buttonShowFlatView.Enabled = true;
-         buttonShowTreeView.Enabled = true;
-
          if (this.InvokeRequired) {
             Invoke(new UpdateButtonsEnabled(DoUpdateButtonsEnabled));
          }
          else {
+            // Always enable when done updated
+            buttonShowFlatView.Enabled = true;
+            buttonShowTreeView.Enabled = true;
+
             if (this.buttonShowTreeView.Checked) {
 
                // Check In + Difference + Undo Check Out
@@ -457,7 +457,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
          SSCMVSIPNode parent = node.Parent as SSCMVSIPNode;
          while (parent != null) {
             if (DoesParentHaveUnCheckedChildren(parent)) {
-               parent.CheckState = CheckState.Indeterminate;
+               parent.CheckState = parent.HasCheckedChildren() ? CheckState.Indeterminate : CheckState.Unchecked;
             }
             else {
                parent.CheckState = CheckState.Checked;
@@ -657,7 +657,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
          }
          else {
             foreach (SSCMVSIPListViewItem item in this._listView.SelectedItems) {
-               if (!item.FileIsNew && item.Checked) {
+               if (!item.FileIsNew) {
                   SSCMVSIPNode node = item.TwinNode;
                   filesToUndoCheckOut.Add(node.Path + "\\" + node.Text);
 
@@ -788,8 +788,6 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
          }
          DoUpdateButtonsEnabled();
-
-         _listView.EndUpdate();
       }
 
       private void _listView_ItemChecked (object sender, ItemCheckedEventArgs e) {
@@ -869,7 +867,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
          if (_columnSorter.Order == SortOrder.Ascending) {
             foreach (ColumnHeader column in _listView.Columns) {
-               if (column.DisplayIndex == _columnSorter.SortColumn) {
+               if (column.Index == _columnSorter.SortColumn) {
                   column.ImageIndex = _upArrowImageIndex;
                }
                else {
@@ -879,7 +877,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
          }
          else if (_columnSorter.Order == SortOrder.Descending) {
             foreach (ColumnHeader column in _listView.Columns) {
-               if (column.DisplayIndex == _columnSorter.SortColumn) {
+               if (column.Index == _columnSorter.SortColumn) {
                   column.ImageIndex = _downArrowImageIndex;
                }
                else {
@@ -983,7 +981,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                _listView.Items.Add(item);
             }
 
-            _listView.PerformLayout();
+            _listView.ResumeLayout();
             _listView.EndUpdate();
             _listView.Visible = true;
          }

@@ -207,9 +207,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     SetStatusToCachedObject(projObj, SSCMVSIPFileStatus.VSIP_STATUS_CONTROLLED, binding.LocalPath);
 
                     IVsSccProject2 pSccProject = hier as IVsSccProject2;
-                    pSccProject.SetSccLocation(projObj.ProjectName, "", "", _providerService.Provider.ProviderName);
                     if (pSccProject != null)
                     {
+                        pSccProject.SetSccLocation(projObj.ProjectName, "", "", _providerService.Provider.ProviderName);
                         IList<string> filenames = _providerService.Provider.GetProjectFiles(pSccProject);
                         foreach (string filename in filenames)
                         {
@@ -953,7 +953,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 								if (project != null)
 								{
 									IVsSccProject2 vsProject = key as IVsSccProject2;
-									vsProject.SetSccLocation(project.ProjectName, "", "", _providerService.Provider.ProviderName);
+									if (vsProject != null)
+										vsProject.SetSccLocation(project.ProjectName, "", "", _providerService.Provider.ProviderName);
 
 									bAlreadyAdded |= true;
 									String repoPath = this._solutionObject.SolutionRepoPath + "/" + project.ProjectName;
@@ -3588,9 +3589,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     this.SetStatusToCachedObject(objProject, SSCMVSIPFileStatus.VSIP_STATUS_CONTROLLED, sPath);
 
                     IVsSccProject2 pSccProject = pHier as IVsSccProject2;
-                    pSccProject.SetSccLocation(objProject.ProjectName, "", "", _providerService.Provider.ProviderName);
                     if (pSccProject != null)
                     {
+                        pSccProject.SetSccLocation(objProject.ProjectName, "", "", _providerService.Provider.ProviderName);
                         IList<string> filenames = _providerService.Provider.GetProjectFiles(pSccProject);
                         foreach (string filename in filenames)
                         {
@@ -3812,22 +3813,24 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     SSCMVSIPImportedFunctions.VsipQueryInfo(this._connectionContext, 1, strArray, controlStatus);
                     if (controlStatus[0] != 0)
                     {
-                        StreamReader streamReader = fileinfo.OpenText();
-                        while (!streamReader.EndOfStream)
+                        using (StreamReader streamReader = fileinfo.OpenText())
                         {
-                            String line = streamReader.ReadLine();
-                            if (line.Contains(@"SurroundSCMIntegrationSolutionIsControlled"))
+                            while (!streamReader.EndOfStream)
                             {
-                                if (line.Contains("True"))
+                                String line = streamReader.ReadLine();
+                                if (line.Contains(@"SurroundSCMIntegrationSolutionIsControlled"))
                                 {
-                                    solutionPath = fileinfo.FullName;
-                                    streamReader.Close();
-                                    return;
-                                }
-                                else
-                                {
-                                    streamReader.Close();
-                                    break;
+                                    if (line.Contains("True"))
+                                    {
+                                        solutionPath = fileinfo.FullName;
+                                        streamReader.Close();
+                                        return;
+                                    }
+                                    else
+                                    {
+                                        streamReader.Close();
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -4446,6 +4449,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 case SSCMVSIPErrorCode.cmdStat_LicenseInUseForDB:
                 case SSCMVSIPErrorCode.cmdStat_DuplicateNumber:
                 case SSCMVSIPErrorCode.cmdStat_AdminLockOverrideAllowed:
+                    statByteErr = "Unknown error" + cmdStatByte.ToString();
+                    break;
                 case SSCMVSIPErrorCode.cmdStat_SCM_UnableToLockDefect:
                     statByteErr = "Unable to lock defect";
                     break;

@@ -303,7 +303,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         [DllImport(VSPACKAGE_DLL)]
         unsafe public static extern int VsipIsMultiCheckoutEnabled(
             void* pContext, 
-            [MarshalAs(UnmanagedType.Bool)] bool pbMultiCheckout
+            [MarshalAs(UnmanagedType.Bool)] out bool pbMultiCheckout
         );
         
         

@@ -526,9 +526,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             return (await base.GetServiceAsync(typeof(T))) as I;
         }
 
-        public async void CheckWorkerThread(CancellationToken cancellationToken)
+        public void CheckWorkerThread(CancellationToken cancellationToken, Action work)
         {
-            await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+            JoinableTaskFactory.Run(async delegate
+            {
+                await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+                work();
+            });
         }
         #region Package Members
 
@@ -1582,7 +1586,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
         }
 
-        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, string strStatus, string strBranch, string strRepository)
+        public void ExecBind(IVsHierarchy pHier, IntPtr pWindow, out string strStatus, out string strBranch, out string strRepository)
         {
             try
             {
@@ -1590,6 +1594,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             }
             catch (Exception exception)
             {
+                strStatus = strBranch = strRepository = string.Empty;
                 HandleException(exception);
             }
         }
@@ -2433,7 +2438,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                     Marshal.FreeCoTaskMem(specialPathStr[0].pElems);
                                 }
                             }
-                            if (File.Exists(fileName))
+                            if (pathStrPtr != IntPtr.Zero)
                             {
                                 Marshal.FreeCoTaskMem(pathStrPtr);
                             }
@@ -2652,7 +2657,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             for (int j = 0; j < curFilePaths.Count; j++)
                             {
                                 filePaths.Add(curFilePaths[j]);
-                                itemids.Add(projectItemIds[i + j]);
+                                itemids.Add(curItemid);
                             }
                         }
 
@@ -2870,7 +2875,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             if (files.Count > 0)
             {
                 retbase = GetDirectoryFromFilePathString(files[0]);
-                for (int i = 1; i < files.Count - 1; i++)
+                for (int i = 1; i < files.Count; i++)
                 {
                     retbase = GetNewBasePath(retbase, files[i]);
                 }
@@ -3053,7 +3058,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 for (i = 0; i < solutionStringsAvailable; i++)
                 {
-                    if (i > projectStringsAvailable || (i != 0 && !solutionPathStrings[i].Equals(projectPathStrings[i])) ||
+                    if (i > projectStringsAvailable || (i != 0 && String.Compare(solutionPathStrings[i], projectPathStrings[i], true) != 0) ||
                         (i == 0 && !drivesMatch))
                     {
                         break;
@@ -3563,17 +3568,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             IntPtr returnPtr = IntPtr.Zero;
 
            // switch to main thread for DTE service call
-            CheckWorkerThread(CancellationToken.None);
-            DTE dte = this.GetService<DTE, DTE>();
-
-            if (dte != null)
+            CheckWorkerThread(CancellationToken.None, delegate
             {
-                EnvDTE.Window window = dte.MainWindow;
-                if (window != null)
+                DTE dte = this.GetService<DTE, DTE>();
+
+                if (dte != null)
                 {
-                    returnPtr = window.HWnd;
+                    EnvDTE.Window window = dte.MainWindow;
+                    if (window != null)
+                    {
+                        returnPtr = window.HWnd;
+                    }
                 }
-            }
+            });
             return returnPtr;
         }
 
@@ -3586,9 +3593,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             // switch to main thread to avoid COM error when a background thread tries to
             // access a COM interface.
-            CheckWorkerThread(CancellationToken.None);
-
-            _selectionManager.UpdateCommandEnabling();
+            CheckWorkerThread(CancellationToken.None, _selectionManager.UpdateCommandEnabling);
         }
 
         #endregion
@@ -3691,9 +3696,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     return;
                 }
 
-                RegistryKey optionsKey = Registry.CurrentUser.CreateSubKey(registryPath);
-
-                showingPendingChangesWindow = Convert.ToBoolean(optionsKey.GetValue("ShowPendingChangesWindow", true));
+                using (RegistryKey optionsKey = Registry.CurrentUser.CreateSubKey(registryPath))
+                {
+                    showingPendingChangesWindow = Convert.ToBoolean(optionsKey.GetValue("ShowPendingChangesWindow", true));
+                }
             }
             catch (Exception exception)
             {
@@ -3713,8 +3719,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 showingPendingChangesWindow = PendingChangesWindowIsVisible();
 
-                RegistryKey optionsKey = Registry.CurrentUser.CreateSubKey(registryPath);
-                optionsKey.SetValue("ShowPendingChangesWindow", Convert.ToInt32(showingPendingChangesWindow));
+                using (RegistryKey optionsKey = Registry.CurrentUser.CreateSubKey(registryPath))
+                {
+                    optionsKey.SetValue("ShowPendingChangesWindow", Convert.ToInt32(showingPendingChangesWindow));
+                }
             }
             catch (Exception exception)
             {

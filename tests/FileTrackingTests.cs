@@ -18,6 +18,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             return ide;
         }
 
+        /// <summary>Edits a checked-in file; On Edit prompts for the check out (the default), which the user accepts.</summary>
+        public static void Edit(Ide ide, string item, string text = null) =>
+            ide.RunAnswering("edit " + item + (text == null ? "" : " \"" + text + "\""), "Check Out", "Check Out");
+
         /// <summary>The repository record (folder) of a file of the demo solution.</summary>
         public static string Record(Demo demo, string item) => Path.Combine(demo.Repository, "branches", "Mainline", "Mainline", "Demo", item + ",v");
 

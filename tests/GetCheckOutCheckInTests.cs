@@ -103,10 +103,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             }
         }
 
-        // The dialog shows for "Check Out automatically" and "Do Nothing", not for the prompts (spec N10).
+        // The dialog shows for "Prompt for check out", not for "Check Out automatically".
         [Theory]
-        [InlineData(0, false)]
-        [InlineData(2, true)]
+        [InlineData(0, true)]
+        [InlineData(2, false)]
         public void EditingACheckedInFileChecksItOutForEachOnEditOption(int onEdit, bool dialog)
         {
             Demo demo = new Demo();
@@ -125,7 +125,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             }
         }
 
-        // A cancelled check out on edit leaves an in-memory edit; saving it follows the On Save option.
+        // "Do Nothing" on edit leaves an in-memory edit; saving it follows the On Save option.
         [Theory]
         [InlineData(0, false, true)]
         [InlineData(1, true, true)]
@@ -133,14 +133,12 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public void SavingAnInMemoryEditFollowsTheOnSaveOption(int onSave, bool dialog, bool saved)
         {
             Demo demo = new Demo();
-            demo.Option("OnEdit", 2);
+            demo.Option("OnEdit", 3);
             demo.Option("AllowItemsToBeEdited", 1);
             demo.Option("OnSave", onSave);
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Begin("edit ProjA/A.cs \"// mine\"");
-                ide.Click("Check Out", "Cancel");
-                Assert.Contains("verdict QER_EditOK (0), more info QER_InMemoryEdit 4 (4)", ide.End());
+                Assert.Contains("verdict QER_EditOK (0), more info QER_InMemoryEdit 4 (4)", ide.Run("edit ProjA/A.cs \"// mine\""));
                 Assert.True(demo.IsReadOnly("ProjA/A.cs"));
 
                 ide.Begin("save");
@@ -175,6 +173,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 Assert.True(demo.IsReadOnly("ProjB/B.cs"));
 
                 ide.Begin("edit ProjB/B.cs \"// mine\"");
+                ide.Click("Check Out", "Check Out");
                 ide.Click("Checkout Error", "OK");
                 ide.Click("Edit Local File", "No");
                 Assert.Equal("error: edit refused", ide.End().Last());
@@ -191,7 +190,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 ide.Run("add ProjA/New.cs \"class N {}\"");
                 ide.Run("select ProjA/A.cs ProjA/New.cs");
 
@@ -218,7 +217,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 ide.Run("select ProjA/A.cs");
 
                 ide.Begin("cmd CheckIn");
@@ -239,7 +238,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             demo.Option("CheckInEverythingOnClose", 1);
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjB/B.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjB/B.cs", "// mine");
 
                 ide.Begin("close");
                 ide.Click("Check In", "Check in silently and do not show this dialog again");
@@ -251,7 +250,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 
                 // Checked in silently from now on: the next close commits without the dialog.
                 ide.Run("open");
-                ide.Run("edit ProjA/A.cs \"// closing\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// closing");
                 ide.Run("close");
                 Assert.Equal("class A {}\n// closing\n", File.ReadAllText(Path.Combine(Controlled.Record(demo, "ProjA/A.cs"), "2")));
                 Assert.True(demo.IsReadOnly("ProjA/A.cs"));
@@ -264,7 +263,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 File.Delete(demo.PathOf("ProjA/A.cs"));
                 ide.Run("select ProjA/A.cs");
 
@@ -290,8 +289,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
-                ide.Run("edit ProjB/B.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
+                Controlled.Edit(ide, "ProjB/B.cs", "// mine");
                 ide.Run("save");
                 ide.Run("select ProjA/A.cs ProjB/B.cs");
 
@@ -311,7 +310,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 string meta = Path.Combine(Controlled.Record(demo, "ProjA/A.cs"), "meta");
                 File.WriteAllLines(meta, File.ReadAllLines(meta).Where(line => !line.StartsWith("out\t")));
                 ide.Run("select ProjA/A.cs");
@@ -332,7 +331,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 ide.Run("save");
                 demo.Stale("ProjB/B.cs");
                 List<string> before = ide.Output();
@@ -368,8 +367,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
-                ide.Run("edit ProjB/B.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
+                Controlled.Edit(ide, "ProjB/B.cs", "// mine");
                 // someone else checked in A.cs meanwhile
                 string record = Controlled.Record(demo, "ProjA/A.cs");
                 File.WriteAllText(Path.Combine(record, "2"), "class A { int theirs; }\n");

@@ -111,7 +111,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// fixed\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// fixed");
                 ide.Run("save");
                 Steps.PendingChanges(ide, lines => lines.Row("[x] A.cs | Content |"));
 
@@ -136,7 +136,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 ide.Run("save");
                 ide.Run("add ProjB/New.cs \"class N {}\"");
                 Steps.PendingChanges(ide, lines => lines.Row("[x] A.cs") && lines.Row("[x] New.cs"));
@@ -168,8 +168,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// a\"");
-                ide.Run("edit ProjB/B.cs \"// b\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// a");
+                Controlled.Edit(ide, "ProjB/B.cs", "// b");
                 Steps.PendingChanges(ide, lines => lines.Row("[x] A.cs") && lines.Row("[x] B.cs"));
                 File.Delete(demo.PathOf("ProjA/A.cs"));
                 ide.Run("select ProjA/A.cs");
@@ -244,10 +244,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             Demo demo = new Demo();
             using (Ide ide = Controlled.Start(demo))
             {
-                Steps.SetOptions(ide, "comboBoxOnEdit=Check Out automatically");
+                Steps.SetOptions(ide, "comboBoxOnEdit=Prompt for exclusive check outs");
 
                 ide.Begin("edit ProjA/A.cs \"// x\"");
-                // The check-out dialog shows for "Check Out automatically" (N10); the user cancels it.
+                // The check-out dialog shows for the prompts; the user cancels it.
                 ide.Click("Check Out", "Cancel");
                 Assert.Equal("error: edit refused", ide.End().Last());
                 Assert.Contains("Checked in", ide.Glyph("ProjA/A.cs"));
@@ -306,7 +306,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             demo.Answer("advanced_undocheckout", "keeplocal=1");
             using (Ide ide = Controlled.Start(demo))
             {
-                ide.Run("edit ProjA/A.cs \"// mine\"");
+                Controlled.Edit(ide, "ProjA/A.cs", "// mine");
                 ide.Run("save");
                 ide.Run("select ProjA/A.cs");
                 ide.Begin("cmd UndoCheckOut");
@@ -369,6 +369,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
                 Assert.Contains("STATEICON_CHECKEDIN", ide.Glyph("ProjA/A.cs"));
                 Assert.Contains("STATEICON_EDITABLE", ide.Glyph("ProjB/B.cs"));
                 ide.Begin("edit ProjA/A.cs \"// offline\"");
+                ide.Click("Disconnected check out", "Yes");
                 ide.Click(Title, "No");
                 Assert.Contains(ide.End(), line => line.StartsWith("verdict QER_EditOK"));
                 Assert.False(demo.IsReadOnly("ProjA/A.cs"));

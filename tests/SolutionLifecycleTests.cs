@@ -174,7 +174,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
             using (Ide ide = Controlled.Start(demo))
             {
                 // A removed project leaves the glyphs and the Pending Changes window until the solution opens again.
-                ide.Run("edit ProjB/B.cs");
+                Controlled.Edit(ide, "ProjB/B.cs");
                 Steps.PendingChanges(ide, lines => lines.Row("[x] B.cs"));
                 ide.Run("removeproject ProjB");
                 Assert.DoesNotContain(ide.Run("glyphs"), line => line.StartsWith("ProjB"));

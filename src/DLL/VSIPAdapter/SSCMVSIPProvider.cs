@@ -1249,7 +1249,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                         {
                                             if (bFileIsReadOnly)
                                             {
-                                                if ((userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_PromptForCheckOut)) || (System.Windows.Forms.MessageBox.Show("The file is read only.\n\nWould you like to check out the file for edit?", "Disconnected check out", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes))
+                                                if ((userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_AutoCheckOut)) || (!userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_DoNothing) && System.Windows.Forms.MessageBox.Show("The file is read only.\n\nWould you like to check out the file for edit?", "Disconnected check out", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes))
                                                 {
                                                     List<string> filenames = new List<string>();
                                                     IList<VSITEMSELECTION> nodeList = new List<VSITEMSELECTION>();
@@ -1276,14 +1276,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                         }
 
                                         List<string> fileList = new List<string>();
-                                        foreach (string file in rgpszMkDocuments)
-                                        {
-                                            fileList.Add(file);
-                                        }
+                                        fileList.Add(rgpszMkDocuments[i]);
 
                                         string comments = "";
-                                        bool bCheckOut = true;
-                                        if (!userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_PromptForCheckOut) && (userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_DoNothing) || userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_AutoCheckOut)))
+                                        bool bCheckOut = !userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_DoNothing);
+                                        if (userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_PromptForCheckOut) || userChoice.Equals((int)SSCMVSIPOnEditType.SSCM_Option_PromptForExclusiveCheckOut))
                                         {
                                             Hashtable hashNodes = _provider.GetTableOfNodesFromStringList(fileList);
                                             IVsSolution solution = _provider.GetSolution();
@@ -1696,7 +1693,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 {
                                     pSummaryResult[0] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
                                 }
-                                rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
+                                if (rgResults != null)
+                                    rgResults[i] = VSQUERYREMOVEFILERESULTS.VSQUERYREMOVEFILERESULTS_RemoveNotOK;
 
                             }
                             else
@@ -1893,7 +1891,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     {
                         if (!isFileExcluded(rgszMkOldNames[i]) && _solutionCache.GetControlStatusForFileInProject(projectHierarchy, rgszMkOldNames[i]) == SSCMVSIPControlStatus.scsCheckedOut)
                         {
-                            rgResults[i] = VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameNotOK;
+                            if (rgResults != null)
+                                rgResults[i] = VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameNotOK;
                             pSummaryResult[0] = VSQUERYRENAMEFILERESULTS.VSQUERYRENAMEFILERESULTS_RenameNotOK;
 
                             if (!bFilesAreCheckedoutPopulated)

@@ -79,15 +79,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         }
 
         /// <summary>
-        /// Clears the count, after a native call failed with an exception.
+        /// Releases the block of a native call that failed with an exception; the calls still running keep theirs.
         /// </summary>
         public void ResetBlocking()
         {
-            lock (_countLock)
-            {
-                _blockCount = 0;
-                _closeCanceled = false;
-            }
+            ReleaseBlock();
         }
     }
 }

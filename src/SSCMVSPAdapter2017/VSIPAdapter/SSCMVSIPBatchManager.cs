@@ -794,6 +794,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                 case SSCMVSIPErrorCode.cmdStat_LicenseInUseForDB:
                 case SSCMVSIPErrorCode.cmdStat_DuplicateNumber:
                 case SSCMVSIPErrorCode.cmdStat_AdminLockOverrideAllowed:
+                    errStr = "Unknown error" + cmdStatByte.ToString();
+                    break;
                 case SSCMVSIPErrorCode.cmdStat_SCM_UnableToLockDefect:          // unable to lock defect
                     errStr = "Unable to lock defect";
                     break;

@@ -704,6 +704,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						{
 							if (caStr[0].cElems > 0)
 							{
+								for (int i = 0; i < caStr[0].cElems; i++)
+									System.Runtime.InteropServices.Marshal.FreeCoTaskMem(System.Runtime.InteropServices.Marshal.ReadIntPtr(caStr[0].pElems, i * IntPtr.Size));
+								System.Runtime.InteropServices.Marshal.FreeCoTaskMem(caElems[0].pElems);
 								System.Runtime.InteropServices.Marshal.FreeCoTaskMem(caStr[0].pElems);
 								return false;
 							}

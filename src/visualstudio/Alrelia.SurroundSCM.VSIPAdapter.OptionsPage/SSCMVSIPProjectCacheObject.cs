@@ -98,9 +98,12 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             string _file = file.ToLower();
 
-            if (!excludedFiles.Contains(_file))
+            lock (excludedFiles)
             {
-                excludedFiles.Add(_file);
+                if (!excludedFiles.Contains(_file))
+                {
+                    excludedFiles.Add(_file);
+                }
             }
         }
 
@@ -108,29 +111,41 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             string _file = file.ToLower();
 
-            excludedFiles.Remove(_file);
+            lock (excludedFiles)
+            {
+                excludedFiles.Remove(_file);
+            }
         }
 
         public bool isFileExcluded(string file)
         {
             string _file = file.ToLower();
 
-            return excludedFiles.Contains(_file);
+            lock (excludedFiles)
+            {
+                return excludedFiles.Contains(_file);
+            }
         }
 
         public void getExcludedFilesList(ref List<string> files)
         {
             files.Clear();
 
-            foreach (string file in excludedFiles)
+            lock (excludedFiles)
             {
-                files.Add(file);
+                foreach (string file in excludedFiles)
+                {
+                    files.Add(file);
+                }
             }
         }
 
         public void clearExcludedFilesList()
         {
-            excludedFiles.Clear();
+            lock (excludedFiles)
+            {
+                excludedFiles.Clear();
+            }
         }
 
         private string _solutionName = "";
@@ -314,25 +329,28 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public int AddFileToProject(string filename, SSCMVSIPFileStatus statusFile, SSCMVSIPControlStatus statusControl)
         {
-            if (_projectFileObjects.ContainsKey(filename))
+            lock (_projectFileObjects)
             {
-                return VSConstants.E_FAIL;
-            }
+                if (_projectFileObjects.ContainsKey(filename))
+                {
+                    return VSConstants.E_FAIL;
+                }
 
-            SSCMVSIPLockableCachedObject newCachedFile = new SSCMVSIPLockableCachedObject();
+                SSCMVSIPLockableCachedObject newCachedFile = new SSCMVSIPLockableCachedObject();
 
-            if (newCachedFile != null)
-            {
-                newCachedFile.FileStatus = statusFile;
-                newCachedFile.ControlStatus = statusControl;
-                _projectFileObjects.Add(filename, newCachedFile);
-            }
-            else
-            {
-                return VSConstants.E_FAIL;
-            }
+                if (newCachedFile != null)
+                {
+                    newCachedFile.FileStatus = statusFile;
+                    newCachedFile.ControlStatus = statusControl;
+                    _projectFileObjects.Add(filename, newCachedFile);
+                }
+                else
+                {
+                    return VSConstants.E_FAIL;
+                }
 
-            return VSConstants.S_OK;
+                return VSConstants.S_OK;
+            }
         }
 
         public void ClearFileCache()
@@ -755,7 +773,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 
                 try
                 {
-                    return base.Keys;
+                    return new ArrayList(base.Keys);
                 }
                 finally
                 {
@@ -772,7 +790,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 
                 try
                 {
-                    return base.Values;
+                    return new ArrayList(base.Values);
                 }
                 finally
                 {
@@ -804,7 +822,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             
             try
             {
-                return base.GetEnumerator();
+                return ((Hashtable)base.Clone()).GetEnumerator();
             }
             finally
             {

@@ -51,8 +51,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     {
                         final_tooltip = "Checked out exclusively by another user";
                     }
-
-                    if ((status & SSCMVSIPFileStatus.VSIP_STATUS_OUTOTHER) != 0)
+                    else if ((status & SSCMVSIPFileStatus.VSIP_STATUS_OUTOTHER) != 0)
                     {
                         final_tooltip = "Checked out by another user";
                     }

@@ -28,7 +28,7 @@
 typedef int32_t BOOL32; /* [MarshalAs(Bool)] bool: 4 bytes */
 typedef uint8_t BOOL8;  /* C# unsafe bool*: 1 byte */
 
-/* SSCMVSIPErrorCode values (src/vsip/inc/SSCMVSIPDefines.cs), section 4.1 */
+/* SSCMVSIPErrorCode values (src/SSCMVSIPDefines.cs), section 4.1 */
 enum {
     CMD_OK = 0,
     CMD_NOT_ALLOWED = 5,
@@ -52,7 +52,7 @@ enum {
     CMD_NO_WORKFLOW = 237
 };
 
-/* SSCMVSIPFileStatus flags (src/vsip/inc/SSCMVSIPAdapter.cs), section 4.2 */
+/* SSCMVSIPFileStatus flags (src/SSCMVSIPAdapter.cs), section 4.2 */
 enum {
     ST_CONTROLLED = 1,
     ST_OUTBYUSER = 2,

@@ -383,15 +383,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     IVsHierarchy pHier = projects[i] as IVsHierarchy;
                     IList<uint> itemids = GetProjectItems(pHier);
-                    object unique = null;
-                    if (pHier.GetProperty(itemids[0], (int)__VSHPROPID.VSHPROPID_Name, out unique) == VSConstants.S_OK)
+                    object projectName = null;
+                    if (pHier.GetProperty(itemids[0], (int)__VSHPROPID.VSHPROPID_Name, out projectName) == VSConstants.S_OK)
                     {
                         string projectPath = DetermineRelativeProjectRoot(pHier);
 
                         if (!projectsForRefresh.ContainsKey(pHier))
                         {
                             List<string> values = new List<string>();
-                            values.Add((string)unique);
+                            values.Add((string)projectName);
                             values.Add(projectPath);
 
                             projectsForRefresh.Add(pHier, values);
@@ -567,19 +567,19 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 IVsAppCommandLine command_line_info = GetService<SVsAppCommandLine, IVsAppCommandLine>();
                 int found = 0;
-                string optLowerUpper;
+                string optionValue;
 
                 if (found == 0)
-                    command_line_info.GetOption("build", out found, out optLowerUpper);
+                    command_line_info.GetOption("build", out found, out optionValue);
 
                 if (found == 0)
-                    command_line_info.GetOption("rebuild", out found, out optLowerUpper);
+                    command_line_info.GetOption("rebuild", out found, out optionValue);
 
                 if (found == 0)
-                    command_line_info.GetOption("clean", out found, out optLowerUpper);
+                    command_line_info.GetOption("clean", out found, out optionValue);
 
                 if (found == 0)
-                    command_line_info.GetOption("deploy", out found, out optLowerUpper);
+                    command_line_info.GetOption("deploy", out found, out optionValue);
 
                 if (found == 0)
                 {
@@ -845,8 +845,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     {
                         IVsUIHierarchy pUIHier = pHier as IVsUIHierarchy;
                         uint curr_itemid = project.itemid;
-                        Guid critera = typeof(VSConstants.VSStd2KCmdID).GUID;
-                        pUIHier.ExecCommand(curr_itemid, ref critera, (uint)VSConstants.VSStd2KCmdID.SLNREFRESH, 0, IntPtr.Zero, IntPtr.Zero);
+                        Guid cmdGroup = typeof(VSConstants.VSStd2KCmdID).GUID;
+                        pUIHier.ExecCommand(curr_itemid, ref cmdGroup, (uint)VSConstants.VSStd2KCmdID.SLNREFRESH, 0, IntPtr.Zero, IntPtr.Zero);
                     }
                 }
             }
@@ -887,7 +887,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 }
                 else
                 {
-                    string command = "";
+                    string comments = "";
 
                     bool checkOut = true;
                     if (!UserOptions.NoShowCheckOut)
@@ -935,7 +935,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                         if (checkOutDialog.DialogResult.Equals(DialogResult.OK))
                         {
-                            command = checkOutDialog.Comments;
+                            comments = checkOutDialog.Comments;
                             if (checkOutDialog.SilentOption)
                             {
                                 UserOptions.NoShowCheckOut = checkOutDialog.SilentOption;
@@ -952,7 +952,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					if (checkOut && filesToCheckOut.Count > 0)
                     {
                         selection = _selectionManager.GetSelectedNodes();
-                        providerService.ExecCheckOut(GetMainWindowPtr(), filesToCheckOut, command, ref selection);
+                        providerService.ExecCheckOut(GetMainWindowPtr(), filesToCheckOut, comments, ref selection);
                     }
                     else if (checkOut)
                     {
@@ -975,7 +975,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             try
             {
-                string command = "";
+                string comments = "";
                 bool checkIn = true;
                 if (!UserOptions.NoShowCheckIn &&
                     !bCallerToolWindow)
@@ -987,7 +987,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                     if (checkInDialog.DialogResult.Equals(DialogResult.OK))
                     {
-                        command = checkInDialog.Comments;
+                        comments = checkInDialog.Comments;
                     }
                     else
                     {
@@ -999,10 +999,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     if (bCallerToolWindow)
                     {
-                        command = strComments;
+                        comments = strComments;
                     }
                     IList<VSITEMSELECTION> nodesToRefresh = new List<VSITEMSELECTION>();
-                    providerService.ExecCommitChanges(winPtr, filesCheckedOut, filesAdded, bKeepAllCheckedOut, command, ref nodesToRefresh);
+                    providerService.ExecCommitChanges(winPtr, filesCheckedOut, filesAdded, bKeepAllCheckedOut, comments, ref nodesToRefresh);
                 }
             }
             catch (Exception exception)
@@ -1072,7 +1072,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 Hashtable dialog_filescheckedout = null;
                 Hashtable dialog_filesadded = null;
 
-                string command = "";
+                string comments = "";
                 bool bKeepCheckedOut = false;
                 // check in comments
                 bool checkIn = true;
@@ -1091,7 +1091,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     if (checkInDialog.DialogResult.Equals(DialogResult.OK))
                     {
                         bKeepCheckedOut = checkInDialog.KeepCheckedOut;
-                        command = checkInDialog.Comments;
+                        comments = checkInDialog.Comments;
 
                         if (checkInDialog.SilentOption)
                         {
@@ -1126,7 +1126,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 if (checkIn)
                 {
                     selection = _selectionManager.GetSelectedNodes(); // refresh the selection and use that for the path
-                    providerService.ExecCommitChanges(GetMainWindowPtr(), dialog_filescheckedout, dialog_filesadded, bKeepCheckedOut, command, ref selection);
+                    providerService.ExecCommitChanges(GetMainWindowPtr(), dialog_filescheckedout, dialog_filesadded, bKeepCheckedOut, comments, ref selection);
                 }
             }
             catch (Exception exception)
@@ -2930,7 +2930,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             string currentString = basePathTokens[counter];
             string currentStringCompare = filePathTokens[counter++];
 
-            bool copytest = true;
+            bool stoppedAtMismatch = true;
             try
             {
                 while (currentString.Equals(currentStringCompare, StringComparison.CurrentCultureIgnoreCase))
@@ -2942,7 +2942,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     }
                     else
                     {
-                        copytest = false;
+                        stoppedAtMismatch = false;
                         break;
                     }
                 }
@@ -2952,7 +2952,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 Trace.WriteLine(e.ToString());
             }
 
-            if (copytest)
+            if (stoppedAtMismatch)
             {
             counter--;
             }
@@ -3662,7 +3662,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         private bool GetHierarchyProperty(IVsHierarchy pHierarchy, uint itemid, int property)
         {
             object pVar = null;
-            bool containerState = false;
+            bool propertyValue = false;
 
             if (pHierarchy.GetProperty(itemid,
                 property,
@@ -3670,18 +3670,18 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             {
                 if (pVar is bool)
                 {
-                    containerState = (bool)(pVar);
+                    propertyValue = (bool)(pVar);
                 }
                 else if (pVar is int)
                 {
-                    containerState = ((int)pVar != 0);
+                    propertyValue = ((int)pVar != 0);
                 }
                 else if (pVar is uint)
                 {
-                    containerState = ((uint)pVar != 0);
+                    propertyValue = ((uint)pVar != 0);
                 }
             }
-            return containerState;
+            return propertyValue;
         }
         #endregion
 

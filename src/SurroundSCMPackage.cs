@@ -595,7 +595,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     IVsMonitorSelection monitorSelection = GetService<SVsShellMonitorSelection, IVsMonitorSelection>();
 
                     uint selectionEvents;
-                    monitorSelection.AdviseSelectionEvents(_selectionManager as IVsSelectionEvents, out selectionEvents);
+                    monitorSelection.AdviseSelectionEvents(_selectionManager, out selectionEvents);
 
                     // register the source control provider on startup in case other packages want to call
                     // the scci object.
@@ -1787,7 +1787,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             [In] IVsHierarchy pHierarchy,
             [In] IVsSolutionPersistence pPersistence)
         {
-            pPersistence.SavePackageSolutionProps(1, pHierarchy, (IVsPersistSolutionProps)this, strSolutionPersistanceKey);
+            pPersistence.SavePackageSolutionProps(1, pHierarchy, this, strSolutionPersistanceKey);
             SolutionHasDirtyProps = false;
             return VSConstants.S_OK;
         }
@@ -2054,7 +2054,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             providerService.AnyItemsUnderSourceControl(out anyItemsUnderSourceControl);
             if (anyItemsUnderSourceControl > 0)
             {
-                pPersistence.SavePackageUserOpts(this as IVsPersistSolutionOpts, strSolutionUserOptionsKey);
+                pPersistence.SavePackageUserOpts(this, strSolutionUserOptionsKey);
             }
 
             return VSConstants.S_OK;
@@ -2111,7 +2111,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             [In] IVsSolutionPersistence pPersistence,
             [In] uint grfLoadOpts)
         {
-            pPersistence.LoadPackageUserOpts(this as IVsPersistSolutionOpts, strSolutionUserOptionsKey);
+            pPersistence.LoadPackageUserOpts(this, strSolutionUserOptionsKey);
 
             return VSConstants.S_OK;
         }

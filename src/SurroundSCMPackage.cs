@@ -844,9 +844,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					if (projCon.IsLocalWebProject || (projCon.IsWebProject && ProviderService.IsProjectControlled(project.pHier)))
                     {
                         IVsUIHierarchy pUIHier = pHier as IVsUIHierarchy;
-                        uint curr_itemid = project.itemid;
                         Guid cmdGroup = typeof(VSConstants.VSStd2KCmdID).GUID;
-                        pUIHier.ExecCommand(curr_itemid, ref cmdGroup, (uint)VSConstants.VSStd2KCmdID.SLNREFRESH, 0, IntPtr.Zero, IntPtr.Zero);
+                        pUIHier.ExecCommand(project.itemid, ref cmdGroup, (uint)VSConstants.VSStd2KCmdID.SLNREFRESH, 0, IntPtr.Zero, IntPtr.Zero);
                     }
                 }
             }

@@ -976,10 +976,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 										}
 									}
 
-									List<string> filenames2 = newlyAddedFiles[key] as List<string>;
-									filterExcludedFiles(ref filenames2);
+									List<string> filenamesToAdd = newlyAddedFiles[key] as List<string>;
+									filterExcludedFiles(ref filenamesToAdd);
 
-									this.BatchManager.FilesToAdd = filenames2;
+									this.BatchManager.FilesToAdd = filenamesToAdd;
 									ret = this.BatchManager.CommitChanges(pWindow);
 									if (ret != SSCMVSIPErrorCode.cmdStat_OK)
 									{
@@ -1001,10 +1001,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         foreach (IVsHierarchy key in hierarchiesToBatchCommit)
                         {
                             List<string> filenames = newlyAddedFiles[key] as List<string>;
-                            List<string> filenames2 = checkedOutFiles[key] as List<string>;
-							filterExcludedFiles(ref filenames2);
+                            List<string> filenamesToCheckIn = checkedOutFiles[key] as List<string>;
+							filterExcludedFiles(ref filenamesToCheckIn);
 							filterExcludedFiles(ref filenames);
-                            this.BatchManager.FilesToCheckIn = filenames2;
+                            this.BatchManager.FilesToCheckIn = filenamesToCheckIn;
                             this.BatchManager.FilesToAdd = filenames;
                             ret = this.BatchManager.CommitChanges(pWindow);
                             if (ret != SSCMVSIPErrorCode.cmdStat_OK)
@@ -1020,9 +1020,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 allAddedFiles.AddRange(filenames);
                             }
 
-                            if (filenames2 != null)
+                            if (filenamesToCheckIn != null)
                             {
-                                allCheckedInFiles.AddRange(filenames2);
+                                allCheckedInFiles.AddRange(filenamesToCheckIn);
                             }
                         }
                     }
@@ -3719,10 +3719,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         List<String> filesToGet = new List<string>();
                         foreach (IVsHierarchy key in this._projectObjects.Keys)
                         {
-                            IVsSccProject2 triple = key as IVsSccProject2;
-                            if (triple != null)
+                            IVsSccProject2 pSccProject = key as IVsSccProject2;
+                            if (pSccProject != null)
                             {
-                                IList<String> projectFiles = _providerService.Provider.GetProjectFiles(triple);
+                                IList<String> projectFiles = _providerService.Provider.GetProjectFiles(pSccProject);
                                 filesToGet.AddRange(projectFiles);
 
                                 foreach (String filename in projectFiles)
@@ -3753,9 +3753,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 IVsSolution solutionData = (IVsSolution)this._solutionObject.SolutionHierarchy;
                 if (solutionData != null)
                 {
-                    uint saveOptions = 0, soe = 0xFFFF;
+                    uint docCookie = 0, closeOptions = 0xFFFF;
                     // close the solution (if necessary)
-                    if (!solutionData.CloseSolutionElement(soe, null, saveOptions).Equals(0))
+                    if (!solutionData.CloseSolutionElement(closeOptions, null, docCookie).Equals(0))
                     {
                         return false;
                     }
@@ -3777,10 +3777,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         SSCMVSIPCachedProjectObject project = this._projectObjects[key] as SSCMVSIPCachedProjectObject;
                         if (project != null && !project.IsLocalWebProject) //any web project here causes the entire .sln load to freeze, so while not loaded, it is a big benefit to UI lockup
                         {
-                            IVsSccProject2 cast = key as IVsSccProject2;
-                            if (cast != null)
+                            IVsSccProject2 pSccProject = key as IVsSccProject2;
+                            if (pSccProject != null)
                             {
-                                IList<String> projectFiles = _providerService.Provider.GetProjectFiles(cast);
+                                IList<String> projectFiles = _providerService.Provider.GetProjectFiles(pSccProject);
                                 filesToGet.AddRange(projectFiles);
                             }
                         }
@@ -3808,9 +3808,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 if (fileinfo.Extension.Equals(solutionExtension))
                 {
                     hasSomeSolutionFile = true;
-                    String[] strArray = { fileinfo.FullName };
+                    String[] solutionFilenames = { fileinfo.FullName };
                     int[] controlStatus = { 0 };
-                    SSCMVSIPImportedFunctions.VsipQueryInfo(this._connectionContext, 1, strArray, controlStatus);
+                    SSCMVSIPImportedFunctions.VsipQueryInfo(this._connectionContext, 1, solutionFilenames, controlStatus);
                     if (controlStatus[0] != 0)
                     {
                         using (StreamReader streamReader = fileinfo.OpenText())

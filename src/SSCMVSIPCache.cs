@@ -47,7 +47,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			_solutionObject = new SSCMVSIPCachedSolutionObject();
 			_projectObjects = new SSCMVSIPLockableHashtable();
 			_stateCache = new SSCMVSIPStateCache(this);
-			_batchManager = new SSCMVSIPBatchManager((SSCMVSIPProviderService)null);
+			_batchManager = new SSCMVSIPBatchManager(null);
             _ignoredFileManager = new SSCMVSIPIgnoredFileManager();
             InitializeConnectionTimer();
 		}
@@ -2866,7 +2866,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             uint workflowStateCount = 0;
 
-            if (SSCMVSIPImportedFunctions.VsipGetWorkflowStateCount(this._connectionContext, (uint)workflowID, ref workflowStateCount) != 0)
+            if (SSCMVSIPImportedFunctions.VsipGetWorkflowStateCount(this._connectionContext, workflowID, ref workflowStateCount) != 0)
             {
                 return false;
             }
@@ -2885,7 +2885,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 workflowStateTransitionListSizes[i] = 0;
             }
             // fill in names and the transition list sizes
-            int stateInfosResult = SSCMVSIPImportedFunctions.VsipGetWorkflowStateInfos(this._connectionContext, (uint)workflowID, workflowStateCount, workflowStateIds, workflowStateNameBuffers, workflowStateTransitionListSizes);
+            int stateInfosResult = SSCMVSIPImportedFunctions.VsipGetWorkflowStateInfos(this._connectionContext, workflowID, workflowStateCount, workflowStateIds, workflowStateNameBuffers, workflowStateTransitionListSizes);
             for (int i = 0; i < workflowStateCount; ++i)
             {
                 workflowStateNames[i] = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(workflowStateNameBuffers[i]);
@@ -2903,7 +2903,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 stateTransitionListSize = workflowStateTransitionListSizes[i];
                 uint[] stateTransitionList = new uint[stateTransitionListSize];
 
-                if (SSCMVSIPImportedFunctions.VsipGetWorkflowStateTransitions(this._connectionContext, (uint)workflowID, (uint)workflowStateIds[i], stateTransitionListSize, stateTransitionList) == 0)
+                if (SSCMVSIPImportedFunctions.VsipGetWorkflowStateTransitions(this._connectionContext, workflowID, workflowStateIds[i], stateTransitionListSize, stateTransitionList) == 0)
                 {
                     // convert the array into a List and push into the table
                     List<uint> stateTransitionListList = new List<uint>();
@@ -2912,8 +2912,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         stateTransitionListList.Add(t);
                     }
 
-                    hashStateNames.Add((uint)workflowStateIds[i], (String)workflowStateNames[i]);
-                    hashStateTransitions.Add((uint)workflowStateIds[i], stateTransitionListList);
+                    hashStateNames.Add(workflowStateIds[i], workflowStateNames[i]);
+                    hashStateTransitions.Add(workflowStateIds[i], stateTransitionListList);
                 }
             }
             return true;

@@ -364,7 +364,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 pco.IsLocalWebProject = pco.IsWebProject && (projectPath.StartsWith("http://localhost") || projectPath.StartsWith("http://127.0.0.1") || !projectPath.StartsWith("http://"));
 
                 this._projectObjects.Add(pHierarchy, pco);
-                return 0;
+                return VSConstants.S_OK;
             }
             return VSConstants.E_FAIL;
         }
@@ -389,7 +389,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 if (!project.ProjectFilePath.Equals(filePath))
                 {
                     project.AddFileToProject(filePath, statusFile, statusControl);
-                    return 0;
+                    return VSConstants.S_OK;
                 }
             }
             return VSConstants.E_FAIL;
@@ -402,10 +402,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             if (!this._projectObjects.ContainsKey(pHierarchy))
             {
-                return 1;
+                return VSConstants.S_FALSE;
             }
             this._projectObjects.Remove(pHierarchy);
-            return 0;
+            return VSConstants.S_OK;
         }
 		
         ///<summary>
@@ -3755,7 +3755,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     uint docCookie = 0, closeOptions = 0xFFFF;
                     // close the solution (if necessary)
-                    if (!solutionData.CloseSolutionElement(closeOptions, null, docCookie).Equals(0))
+                    if (!solutionData.CloseSolutionElement(closeOptions, null, docCookie).Equals(VSConstants.S_OK))
                     {
                         return false;
                     }
@@ -3766,7 +3766,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     // now open the solution
                     uint flags = (uint)(__VSSLNOPENOPTIONS.SLNOPENOPT_Silent);
-                    if (!solution.OpenSolutionFile(flags, solutionPath).Equals(0))
+                    if (!solution.OpenSolutionFile(flags, solutionPath).Equals(VSConstants.S_OK))
                     {
                         return false;
                     }

@@ -1087,7 +1087,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						int idx = 0;
 						foreach (int status in statusCodes)
 						{
-							if (!status.Equals(0))
+							if (!status.Equals((int)SSCMVSIPErrorCode.cmdStat_OK))
 							{
 								// remember the error
 								ret = (SSCMVSIPErrorCode)status;
@@ -1162,7 +1162,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						for (int i = 0; i < filenames.Count; i++)
 						{
 							int status = statusCodes[i];
-                            if (!status.Equals(0) && !status.Equals((int)SSCMVSIPErrorCode.cmdStat_AdminLockOverrideAllowed))
+                            if (!status.Equals((int)SSCMVSIPErrorCode.cmdStat_OK) && !status.Equals((int)SSCMVSIPErrorCode.cmdStat_AdminLockOverrideAllowed))
 							{
 								// end execution if we receive an error
 								ret = (SSCMVSIPErrorCode)status;
@@ -1232,7 +1232,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 					SSCMVSIPOutputToolWindow outWin = this._providerService.Provider.OutputWindow;
 					foreach (int status in statusCodes)
 					{
-						if (!status.Equals(0))
+						if (!status.Equals((int)SSCMVSIPErrorCode.cmdStat_OK))
 						{
 							// remember the error
 							ret = (SSCMVSIPErrorCode)status;
@@ -1600,7 +1600,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         ///<returns></returns>
         public SSCMVSIPErrorCode ExecRefresh()
         {
-            SSCMVSIPErrorCode ret = 0;
+            SSCMVSIPErrorCode ret = SSCMVSIPErrorCode.cmdStat_OK;
             try
             {
                 if (this.ValidateConnectionStatus())
@@ -1901,7 +1901,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 						int count = statusBytes.Length;
 						for (int i = 0; i < count; i++)
 						{
-							if (statusBytes[i].Equals(0))
+							if (statusBytes[i].Equals((int)SSCMVSIPErrorCode.cmdStat_OK))
 							{
 								ConnectionTimerReset();
 								project.ProjectFileObjects.Remove(filenames[i]);
@@ -2800,7 +2800,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                 foreach (int status in queryStatus)
                 {
-                    if ((status & 0x40) != 0)
+                    if ((status & (int)SSCMVSIPFileStatus.VSIP_STATUS_OUTEXCLUSIVE) != 0)
                     {
 						// Make sure to set plugin sync state as controlled when checkedout but not on server.
 						// Workaround for stale locks that the client will not report on without opening file explorer.
@@ -3525,7 +3525,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             int ret = SSCMVSIPImportedFunctions.VsipUnbind(this._connectionContext, this._solutionObject.SolutionFilePath);
 
             // Reset our data on success
-            if (ret == 0)
+            if (ret == (int)SSCMVSIPErrorCode.cmdStat_OK)
             {
                 this._solutionObject.SolutionBranchName = "";
                 this._solutionObject.SolutionRepoPath = "";
@@ -3886,7 +3886,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 if (controlStatus[i] != 0)
                 {
                     FileInfo fileInfo = fileList[i];
-                    for (int j = 0; j < 23; j++)
+                    for (int j = 0; j < (int)SSCMVSIPExtensionIndex.eTotal; j++)
                     {
                         String targetExt = SSCMVSIPExtensions.GetExtensionForExtensionIndex((SSCMVSIPExtensionIndex)j);
                         if (fileInfo.Extension.Equals(targetExt))
@@ -3971,7 +3971,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     break;
             }
 
-            if (result != 0)
+            if (result != (int)SSCMVSIPErrorCode.cmdStat_OK)
             {
                 op = SCMGetDefaultErrorTextForCmdStatus((SSCMVSIPErrorCode)result);
                 outWin.AppendStatusMessage(operation, "Error", op + " for file " + filename + ".");

@@ -73,88 +73,88 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			{
 				// Process Item on the Pending Changes Solution List
 				_cmdItemAddSolution = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAdd),
-				256, true, true);
+				(int)PkgCmdIDList.cmdidAddSolution, true, true);
 
                 // Process Item on the Pending Changes Project List
 				_cmdItemAddProject = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAdd),
-				257, true, true);
+				(int)PkgCmdIDList.cmdidAddProject, true, true);
 
 				// Process Item on the Solution Explorer
 				_cmdItemGet = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecGet),
-				258, true, true);
+				(int)PkgCmdIDList.cmdidGet, true, true);
 
 				_cmdItemGetLatestRecursive = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecGetLatestRecursive),
-				259, true, true);
+				(int)PkgCmdIDList.cmdidGetLatestRecursive, true, true);
 
 				_cmdItemCheckOut = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecCheckOut),
-				260, true, true);
+				(int)PkgCmdIDList.cmdidCheckOut, true, true);
 
 				_cmdItemCheckIn = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecCheckIn),
-				261, true, true);
+				(int)PkgCmdIDList.cmdidCheckIn, true, true);
 
 				_cmdItemUndoCheckOut = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecUndoCheckOut),
-				262, true, true);
+				(int)PkgCmdIDList.cmdidUndoCheckOut, true, true);
 
 				_cmdItemLabel = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecLabel),
-				263, true, true);
+				(int)PkgCmdIDList.cmdidLabel, true, true);
 
 				_cmdItemViewHistory = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecViewHistory),
-				264, true, true);
+				(int)PkgCmdIDList.cmdidViewHistory, true, true);
 
 				_cmdItemRefresh = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecRefresh),
-				265, false, true);
+				(int)PkgCmdIDList.cmdidSurroundRefresh, false, true);
 
 				_cmdItemDifferences = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecDifferences),
-				266, true, true);
+				(int)PkgCmdIDList.cmdidDifferences, true, true);
 
 				_cmdItemAnnotate = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAnnotate),
-				267, true, true);
+				(int)PkgCmdIDList.cmdidAnnotate, true, true);
 
 				_cmdItemMerge = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecMerge),
-				268, true, true);
+				(int)PkgCmdIDList.cmdidMerge, true, true);
 
 				_cmdItemAttachToTTPro = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAttachToTTPro),
-				269, true, true);
+				(int)PkgCmdIDList.cmdidAttachToTTPro, true, true);
 
 				_cmdItemAttachToIssue = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAttachToTTPro),
-				270, true, true);
+				(int)PkgCmdIDList.cmdidAttachToIssue, true, true);
 
 				_cmdItemChangeState = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecChangeState),
-				274, false, true);
+				(int)PkgCmdIDList.cmdidChangeState, false, true);
 
 				_cmdItemProperties = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecProperties),
-				275, true, true);
+				(int)PkgCmdIDList.cmdidSurroundProperties, true, true);
 
 				_cmdItemShowInSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecShowInSurround),
-				277, true, true);
+				(int)PkgCmdIDList.cmdidShowInSurround, true, true);
 
 				// Miscelaneous items
 
 				_cmdItemViewChangelists = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecViewChangelists),
-				276, false, true);
+				(int)PkgCmdIDList.cmdidViewChangelists, false, true);
 
 				_cmdItemOpenFromSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecOpenFromSurround),
-				278, false, true);
+				(int)PkgCmdIDList.cmdidOpenFromSurround, false, true);
 
 				_cmdItemAddProjectFromSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecAddProjectFromSurround),
-				279, false, true);
+				(int)PkgCmdIDList.cmdidAddProjectFromSurround, false, true);
 
 				_cmdItemBindUnbindSettings = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecBindUnbind),
-				280, false, true);
+				(int)PkgCmdIDList.cmdidBindUnbindSettings, false, true);
 
 				_cmdItemLaunchSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExecLaunchSurround),
-				281, false, true);
+				(int)PkgCmdIDList.cmdidLaunchSurroundSCM, false, true);
 
 				// For opening and editing changelists
 				_cmdItemPendingChangesToolWin = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ShowPendingChangesToolWindow),
-				0x12B, false, true);
+				(int)PkgCmdIDList.cmdidPendingChangesToolWindow, false, true);
 
 				// Process Item on the Solution Explorer + 'CanDelete'
 				_cmdItemExcludeFromSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.ExcludeFromSurround),
-				300, true, false);
+				(int)PkgCmdIDList.cmdidExcludeFromSurround, true, false);
 
 				_cmdItemBindToSurround = new SSCMVSIPMenuCommand(_mcs, new EventHandler(_provider.BindToSurround),
-				301, true, false);
+				(int)PkgCmdIDList.cmdidBindToSurround, true, false);
 			}
 		}
 
@@ -738,11 +738,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 		#region State Changers Cache
 		// big fat cache for generating state changing menu items
 
-		const int _currentStateItemId = 302;
-		const int _stateParentItemId = 4352;
-		const int _overrideParentItemId = 4353;
-		const int _stateItemStartId = 593;
-		const int _overrideItemStartId = 337;
+		const int _currentStateItemId = (int)PkgCmdIDList.cmdidCurrentState;
+		const int _stateParentItemId = (int)PkgCmdIDList.ChangeStateMenu;
+		const int _overrideParentItemId = (int)PkgCmdIDList.ChangeStateOverrideMenu;
+		const int _stateItemStartId = (int)PkgCmdIDList.cmdidStateListPlaceholder;
+		const int _overrideItemStartId = (int)PkgCmdIDList.cmdidOverrideStateListPlaceholder;
 
 		private void BuildChangeStateMenus()
 		{

@@ -349,7 +349,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             if (!_solutionIsClosing)
             {
-                UpdatePendingChangesToolWindow((IVsProject2)(pscp2Project as IVsProject2));
+                UpdatePendingChangesToolWindow(pscp2Project as IVsProject2);
             }
 
             return returnValue;
@@ -721,7 +721,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         {
                             Hashtable hashNodes = _provider.GetTableOfNodesFromStringList(allFileStrings);
 
-                            IVsSolution solution = _provider.GetSolution() as IVsSolution;
+                            IVsSolution solution = _provider.GetSolution();
 
                             SSCMVSIPCheckInDialog dialog = new SSCMVSIPCheckInDialog();
                             dialog.SetProvider(_provider);
@@ -766,7 +766,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                     ExecRefresh(projectFiles, ref nodeList);
 
-                    UpdatePendingChangesToolWindow((IVsProject2)(projectHier as IVsProject2));
+                    UpdatePendingChangesToolWindow(projectHier as IVsProject2);
                 }
             }            
             return VSConstants.S_OK;

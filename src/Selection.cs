@@ -799,7 +799,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			int startCommandID = _stateItemStartId;
 			while (_stateItemCount < _validStateTransitions.Count)
 			{
-				CommandID commandID = new CommandID(GuidList.guidSSCMVSIPAdapterContextCmdSet, (int)(startCommandID + _stateItemCount));
+				CommandID commandID = new CommandID(GuidList.guidSSCMVSIPAdapterContextCmdSet, startCommandID + _stateItemCount);
 				OleMenuCommand mca = new OleMenuCommand((new EventHandler(OnStateItemExec)), commandID);
 				mca.BeforeQueryStatus += new EventHandler(OnStateItemQueryStatus);
 				MCS.AddCommand(mca);
@@ -814,7 +814,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 			{
 				if (_overrideItemCount >= _maxOverrideItems)
 					return; // We are MAXED OUT!
-				CommandID commandID = new CommandID(GuidList.guidSSCMVSIPAdapterContextCmdSet, (int)(startCommandID + _overrideItemCount));
+				CommandID commandID = new CommandID(GuidList.guidSSCMVSIPAdapterContextCmdSet, startCommandID + _overrideItemCount);
 				OleMenuCommand mca = new OleMenuCommand((new EventHandler(OnStateItemExec)), commandID);
 				mca.BeforeQueryStatus += new EventHandler(OnStateItemQueryStatus);
 				MCS.AddCommand(mca);

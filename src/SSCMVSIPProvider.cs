@@ -1397,9 +1397,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             names[0] = pszMkDocument;
             flags[0] = rgf;            
             
-            int returnValue = QuerySaveFiles(rgf, 1, names, flags, pFileInfo, out pdwQSResult);
-        
-            return returnValue;
+            return QuerySaveFiles(rgf, 1, names, flags, pFileInfo, out pdwQSResult);
         }
 
         /// <summary>

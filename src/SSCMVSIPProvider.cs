@@ -2407,7 +2407,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// <returns>0 on success</returns>
         public int GetEnlistmentChoice([Out] VSSCCENLISTMENTCHOICE[] pvscecEnlistmentChoice)
         {
-            return 0;
+            return VSConstants.S_OK;
         }
 
         /// <summary>
@@ -2517,7 +2517,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         /// <returns>0 if success</returns>
         public int GetProviderBinding([Out] VSSCCPROVIDERBINDING[] pvscpbBinding)
         {
-            return 0;
+            return VSConstants.S_OK;
         }
 
         /// <summary>

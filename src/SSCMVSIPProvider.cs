@@ -716,7 +716,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                     if (allFileStrings.Count > 0)
                     {
-                        bool bDisplayCheckInDialog = true;
+                        bool bCheckIn = true;
                         if (!SSCMVSIPProvider.UserOptions.NoShowCheckIn)
                         {
                             Hashtable hashNodes = _provider.GetTableOfNodesFromStringList(allFileStrings);
@@ -742,10 +742,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             }
                             else
                             {
-                                bDisplayCheckInDialog = false;
+                                bCheckIn = false;
                             }
                         }
-                        if (bDisplayCheckInDialog)
+                        if (bCheckIn)
                         {
                             IntPtr hWindow = _provider.GetMainWindowPtr();
                             IList<VSITEMSELECTION> returnedNodes = new List<VSITEMSELECTION>();
@@ -865,7 +865,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     // display a check-in dialog that contains the files that need to be checked in
                     if (allFileStrings.Count > 0)
                     {
-                        bool bDisplayCheckInDialog = true;
+                        bool bCheckIn = true;
                         if (!SSCMVSIPProvider.UserOptions.NoShowCheckIn)
                         {
                             IList<VSITEMSELECTION> selectedNodes = new List<VSITEMSELECTION>();
@@ -899,10 +899,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             }
                             else
                             {
-                                bDisplayCheckInDialog = false;
+                                bCheckIn = false;
                             }
                         }
-                        if (bDisplayCheckInDialog)
+                        if (bCheckIn)
                         {
                             IntPtr hWindow = _provider.GetMainWindowPtr();
                             IList<VSITEMSELECTION> returnedNodes = new List<VSITEMSELECTION>();
@@ -1417,7 +1417,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             {
                 for (int i = 0; i < cFiles; i++)
                 {
-                    SSCMVSIPControlStatus cachedFile = GetFileStatus(rgpszMkDocuments[i]);
+                    SSCMVSIPControlStatus fileStatus = GetFileStatus(rgpszMkDocuments[i]);
 
                     bool bFileExists = System.IO.File.Exists(rgpszMkDocuments[i]);
                     bool bFileIsReadOnly = false;
@@ -1426,7 +1426,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                         bFileIsReadOnly = ((System.IO.File.GetAttributes(rgpszMkDocuments[i]) & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly);
                     }
 
-                    switch (cachedFile)
+                    switch (fileStatus)
                     {
                         case SSCMVSIPControlStatus.scsControlled:
                             {
@@ -3057,7 +3057,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public void SetSolutionProperties(List<SSCMVSIPCachedProjectObject> listProjects)
         {
-            SSCMVSIPControlStatus projectStatus = _solutionCache.SolutionObject.ControlStatus;
+            SSCMVSIPControlStatus solutionStatus = _solutionCache.SolutionObject.ControlStatus;
             
             _solutionCache.SolutionObject.ControlStatus = SSCMVSIPControlStatus.scsCheckedOut;
             foreach (SSCMVSIPCachedProjectObject project in listProjects)
@@ -3067,7 +3067,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             _provider.SolutionHasDirtyProps = true;
             _provider.GetSolution().SaveSolutionElement((uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, 0);
 
-            _solutionCache.SolutionObject.ControlStatus = projectStatus;
+            _solutionCache.SolutionObject.ControlStatus = solutionStatus;
         }        
 
         #endregion

@@ -898,8 +898,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             _pendingWindow.UpdatingTreeView = true;
 
             // new code
-            string one = "start: ";
-            Trace.WriteLine(one + DateTime.Now.ToLongTimeString());
+            Trace.WriteLine("start: " + DateTime.Now.ToLongTimeString());
             List<SSCMVSIPListViewItem> listViewItems =
                 new List<SSCMVSIPListViewItem>();
             List<List<SSCMVSIPNode>> breadCrumbNodesForProjects =
@@ -1388,8 +1387,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     _pendingWindow.DoBuildTreeView(breadCrumbNodesForProjects);
                 }
-                string two = "stop: ";
-                Trace.WriteLine(two + DateTime.Now.ToLongTimeString());
+                Trace.WriteLine("stop: " + DateTime.Now.ToLongTimeString());
                 TimeCounter.Start();
                 _pendingWindow.DoAssignImageListToListView(imageList);
                 _pendingWindow.DoAddItemsToListView(listViewItems);

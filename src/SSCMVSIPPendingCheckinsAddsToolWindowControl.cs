@@ -37,7 +37,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
          _treeView.ColumnClicked += new EventHandler<TreeColumnEventArgs>( _treeViewColumn_Click );
          _columnSorter = new SSCMVSIPListViewColumnSorter();
-         _listView.ListViewItemSorter = (System.Collections.IComparer)_columnSorter;
+         _listView.ListViewItemSorter = _columnSorter;
 
          _listView.DoubleClick += new EventHandler( DoubleClickedItem );
          _treeView.DoubleClick += new EventHandler( DoubleClickedItem );

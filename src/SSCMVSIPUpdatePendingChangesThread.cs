@@ -1109,9 +1109,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                             }
 
                             // we have a project node
-                            object val;
+                            object imgIndex;
                             if (project.GetProperty(projectItems[i],
-                                (int)__VSHPROPID.VSHPROPID_IconIndex, out val) != VSConstants.S_OK)
+                                (int)__VSHPROPID.VSHPROPID_IconIndex, out imgIndex) != VSConstants.S_OK)
                             {
                                 // should not be null. Let's default to the file icon
                                 Icon projectIconFromFile = null;
@@ -1127,11 +1127,11 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 }
 
                                 imageList.Images.Add(projectIconFromFile);
-                                val = imageList.Images.Count - 1;
+                                imgIndex = imageList.Images.Count - 1;
                             }
                             else
                             {
-                                val = (int)val + startImgIndex;
+                                imgIndex = (int)imgIndex + startImgIndex;
                             }
 
                             if (projectItems[i] == VSConstants.VSITEMID_ROOT)
@@ -1150,7 +1150,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                 try
                                 {
-                                    nodeOnProject.Image = imageList.Images[(int)val];
+                                    nodeOnProject.Image = imageList.Images[(int)imgIndex];
                                 }
                                 catch (Exception ex)
                                 {
@@ -1219,7 +1219,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                             item.Checked = true;
                                             item.Text = file;
 
-                                            item.ImageIndex = (int)val;
+                                            item.ImageIndex = (int)imgIndex;
 
                                             ListViewItem.ListViewSubItem statusField1 =
                                                 new ListViewItem.ListViewSubItem();
@@ -1296,7 +1296,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                                 try
                                                 {
-                                                    node.Image = imageList.Images[(int)val];
+                                                    node.Image = imageList.Images[(int)imgIndex];
                                                 }
                                                 catch (Exception ex)
                                                 {

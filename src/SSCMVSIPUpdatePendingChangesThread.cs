@@ -796,15 +796,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                         int loopIndex = directories.Length;
                                                         int loopMax = childDirectories.Length;
 
-                                                        string max = projectDirectoryName;
+                                                        string folderPath = projectDirectoryName;
 
                                                         for (int folderIndex = (loopMax - (loopMax - loopIndex));
                                                                  folderIndex < loopMax; folderIndex++)
                                                         {
                                                             SSCMVSIPNode folderNode =
                                                                 new SSCMVSIPNode(childDirectories[folderIndex]);
-                                                            folderNode.Path = max;
-                                                            max = max + "\\" + folderNode.Text;
+                                                            folderNode.Path = folderPath;
+                                                            folderPath = folderPath + "\\" + folderNode.Text;
                                                             folderNode.Type = SSCMVSIPNode.NodeType.Folder; // type folder
                                                             folderNode.Image = VSPackage.Folder.ToBitmap();
                                                             folderNode.IsChecked = true;
@@ -1321,14 +1321,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                     int loopIndex = directories.Length;
                                                     int loopMax = childDirectories.Length;
 
-                                                    string max = projectDirectoryName;
+                                                    string folderPath = projectDirectoryName;
 
                                                     for (int folderIndex = (loopMax - (loopMax - loopIndex));
                                                         folderIndex < loopMax; folderIndex++)
                                                     {
                                                         SSCMVSIPNode folderNode = new SSCMVSIPNode(childDirectories[folderIndex]);
-                                                        folderNode.Path = max;
-                                                        max = max + "\\" + folderNode.Text;
+                                                        folderNode.Path = folderPath;
+                                                        folderPath = folderPath + "\\" + folderNode.Text;
                                                         folderNode.Type = SSCMVSIPNode.NodeType.Folder; // type folder
                                                         folderNode.Image = VSPackage.Folder.ToBitmap();
                                                         folderNode.IsChecked = true;

@@ -645,13 +645,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                     for (int filesIndex = 0; filesIndex < nodeFiles.Count; filesIndex++)
                                     {
-                                        string files = nodeFiles[filesIndex];
+                                        string nodeFile = nodeFiles[filesIndex];
                                         // initialize vars for cache check
-                                        status = _solutionCache.GetControlStatusForFile(files);
-                                        csfstatus = _solutionCache.GetFileStatusForFile(files);
+                                        status = _solutionCache.GetControlStatusForFile(nodeFile);
+                                        csfstatus = _solutionCache.GetFileStatusForFile(nodeFile);
 
-                                        if (!files.StartsWith("http://") &&
-                                           !files.StartsWith("ftp://"))
+                                        if (!nodeFile.StartsWith("http://") &&
+                                           !nodeFile.StartsWith("ftp://"))
                                         {
                                             // work around for web projects
                                             if (_provider.IsSolutionFolderProject(project))
@@ -660,7 +660,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                 // go through the project objects
                                                 foreach (IVsHierarchy ivshierarchy in projects.Keys)
                                                 {
-                                                    if (_provider.GetProjectFileName((IVsSccProject2)ivshierarchy, false).Equals(files))
+                                                    if (_provider.GetProjectFileName((IVsSccProject2)ivshierarchy, false).Equals(nodeFile))
                                                     {
                                                         solutionFolderSkip = true;
                                                         break;
@@ -675,8 +675,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                             if (filesIndex > 0)
                                             {
-                                                item.AddChildFile(files);
-                                                node.AddChildFile(files);
+                                                item.AddChildFile(nodeFile);
+                                                node.AddChildFile(nodeFile);
                                             }
                                             else
                                             {
@@ -685,7 +685,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                 // apporpriate name
                                                 string directory = "";
                                                 string file = "";
-                                                _provider.GetDirectoryAndFileFromFilePathString(files,
+                                                _provider.GetDirectoryAndFileFromFilePathString(nodeFile,
                                                         out directory, out file);
 
                                                 bool ignoreItems = false;
@@ -706,7 +706,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                     if (SolutionCache != null &&
                                                         (SolutionCache.IgnoredFileManager.IsIgnoredName(file) ||
                                                         SolutionCache.IgnoredFileManager.IsIgnoredPath(directory, projectDirectoryName) ||
-                                                        SolutionCache.ShouldIgnorePath(files) ||
+                                                        SolutionCache.ShouldIgnorePath(nodeFile) ||
                                                         SolutionCache.ShouldIgnorePath(directory)))
                                                     {
                                                         item.Checked = false;
@@ -722,7 +722,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                     new ListViewItem.ListViewSubItem();
                                                 projectDirectoryField.Text = directory;
 
-                                                FileInfo fileInfo = new FileInfo(files);
+                                                FileInfo fileInfo = new FileInfo(nodeFile);
                                                 ListViewItem.ListViewSubItem lastChangeDateField =
                                                     new ListViewItem.ListViewSubItem();
                                                 lastChangeDateField.Text = fileInfo.LastWriteTime.ToString();
@@ -1174,10 +1174,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                 SSCMVSIPNode node = new SSCMVSIPNode("");
                                 for (int j = 0; j < nodeFiles.Count; j++)
                                 {
-                                    string files = nodeFiles[j];
-                                    status = _solutionCache.GetControlStatusForFile(files);
-                                    csfstatus = _solutionCache.GetFileStatusForFile(files);
-                                    if (!files.StartsWith("http://") && !files.StartsWith("ftp://"))
+                                    string nodeFile = nodeFiles[j];
+                                    status = _solutionCache.GetControlStatusForFile(nodeFile);
+                                    csfstatus = _solutionCache.GetFileStatusForFile(nodeFile);
+                                    if (!nodeFile.StartsWith("http://") && !nodeFile.StartsWith("ftp://"))
                                     {
                                         // work around for web projects
                                         if (_provider.IsSolutionFolderProject(project))
@@ -1186,7 +1186,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                             // go through the project objects
                                             foreach (IVsHierarchy ivshierarchy in projects.Keys)
                                             {
-                                                if (_provider.GetProjectFileName((IVsSccProject2)ivshierarchy, true).Equals(files))
+                                                if (_provider.GetProjectFileName((IVsSccProject2)ivshierarchy, true).Equals(nodeFile))
                                                 {
                                                     solutionFolderSkip = true;
                                                     break;
@@ -1201,8 +1201,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
                                         if (j > 0)
                                         {
-                                            item.AddChildFile(files);
-                                            node.AddChildFile(files);
+                                            item.AddChildFile(nodeFile);
+                                            node.AddChildFile(nodeFile);
                                         }
                                         else
                                         {
@@ -1211,7 +1211,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                             // apporpriate name
                                             string directory = "";
                                             string file = "";
-                                            _provider.GetDirectoryAndFileFromFilePathString(files,
+                                            _provider.GetDirectoryAndFileFromFilePathString(nodeFile,
                                                     out directory, out file);
 
                                             bool ignoreItems = false;
@@ -1231,7 +1231,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                 if (SolutionCache != null &&
                                                     (SolutionCache.IgnoredFileManager.IsIgnoredName(file) ||
                                                     SolutionCache.IgnoredFileManager.IsIgnoredPath(directory, projectDirectoryName) ||
-                                                    SolutionCache.ShouldIgnorePath(files) ||
+                                                    SolutionCache.ShouldIgnorePath(nodeFile) ||
                                                     SolutionCache.ShouldIgnorePath(directory)))
                                                 {
                                                     item.Checked = false;
@@ -1247,7 +1247,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                                                 new ListViewItem.ListViewSubItem();
                                             projectDirectoryField.Text = directory;
 
-                                            FileInfo fileInfo = new FileInfo(files);
+                                            FileInfo fileInfo = new FileInfo(nodeFile);
                                             ListViewItem.ListViewSubItem lastChangeDateField =
                                                 new ListViewItem.ListViewSubItem();
                                             lastChangeDateField.Text = fileInfo.LastWriteTime.ToString();

@@ -581,13 +581,13 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                }
 
                // child items may be something to add or checkin, need to build a secondary list to store, and then checkin from that list
-               List<string> projectVersionList = null;
+               List<string> projectAddList = null;
                if (projectAddItems.Contains(item.Project)) {
-                  projectVersionList = projectAddItems[item.Project] as List<string>;
+                  projectAddList = projectAddItems[item.Project] as List<string>;
                }
                else {
-                  projectVersionList = new List<string>();
-                  projectAddItems.Add(item.Project, projectVersionList);
+                  projectAddList = new List<string>();
+                  projectAddItems.Add(item.Project, projectAddList);
                }
 
                projectList.Add(path);
@@ -598,7 +598,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                      if ((new FileInfo(childPath)).Exists) {
                         // Child items not under source control are added, the rest are checked in
                         if (_provider.ProviderService.SolutionCache.GetControlStatusForFile(childPath) == SSCMVSIPControlStatus.scsUncontrolled) {
-                           projectVersionList.Add(childPath);
+                           projectAddList.Add(childPath);
                         }
                         else {
                            projectList.Add(childPath);

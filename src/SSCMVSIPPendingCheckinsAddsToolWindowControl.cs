@@ -987,14 +987,14 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
          }
       }
 
-      internal delegate void MarkAsUpdating (bool flag);
+      internal delegate void MarkAsUpdating (bool updating);
 
-      internal void DoMarkAsUpdating (bool flag) {
+      internal void DoMarkAsUpdating (bool updating) {
          if (this.InvokeRequired) {
-            Invoke(new MarkAsUpdating(DoMarkAsUpdating), new object[] { flag });
+            Invoke(new MarkAsUpdating(DoMarkAsUpdating), new object[] { updating });
          }
          else {
-            if (flag) {
+            if (updating) {
                _treeViewShowing = _treeView.Visible;
                _listViewShowing = _listView.Visible;
                _commentShowing = textBoxComments.Visible;

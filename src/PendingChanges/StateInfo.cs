@@ -190,7 +190,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 return transitions;
 
             // a current state transisition is represented by the transisting state id.
-            List<uint> transitionIDs = new List<uint>();
+            List<uint> workflowIDs = new List<uint>();
 
             String firstFile = files[0];
 
@@ -198,7 +198,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             if (_statescache.ContainsKey(firstFile))
             {
                 SSCMVSIPState state = (SSCMVSIPState)_statescache[firstFile];
-                transitionIDs.Add(state.WorkflowID);
+                workflowIDs.Add(state.WorkflowID);
             }
 
             // get the sorted list of transitions for the first file
@@ -232,10 +232,10 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                 {
                     // add the workflowID to the "lookup" list of workflowIDs 
                     // we will use this list to find the display name of the state.
-                    if (transitionIDs.Contains(((SSCMVSIPState)_statescache[files[i]]).WorkflowID) == false &&
+                    if (workflowIDs.Contains(((SSCMVSIPState)_statescache[files[i]]).WorkflowID) == false &&
                         _statescache.ContainsKey(files[i]))
                     {
-                        transitionIDs.Add(((SSCMVSIPState)_statescache[files[i]]).WorkflowID);
+                        workflowIDs.Add(((SSCMVSIPState)_statescache[files[i]]).WorkflowID);
                     }
 
                     // find the equal transitions. we know that the new list is not empty
@@ -254,7 +254,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             SSCMVSIPWorkflow workflow = null;
             foreach(uint transisiton in transisionStateIDs)
             {
-                foreach (uint workflowID in transitionIDs)
+                foreach (uint workflowID in workflowIDs)
                 {
                     workflow = GetWorkflow(workflowID);
                     if (workflow != null)

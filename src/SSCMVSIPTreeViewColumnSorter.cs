@@ -16,35 +16,35 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
 		#region IComparer Members
 
-		public int Compare( object obj1, object obj2 )
+		public int Compare( object x, object y )
 		{
 
-			SSCMVSIPNode nn1 = obj1 as SSCMVSIPNode;
-			SSCMVSIPNode nn2 = obj2 as SSCMVSIPNode;
+			SSCMVSIPNode node1 = x as SSCMVSIPNode;
+			SSCMVSIPNode node2 = y as SSCMVSIPNode;
 
 			int compareResult = 0;
 
-			if ( nn1 != null && nn2 != null )
+			if ( node1 != null && node2 != null )
 			{
 				if ( _mode.Equals( "Name" ) )
 				{
-					if ( nn1.Type != SSCMVSIPNode.NodeType.Folder && nn2.Type != SSCMVSIPNode.NodeType.Folder )
-						compareResult = string.Compare( nn1.Text, nn2.Text );
+					if ( node1.Type != SSCMVSIPNode.NodeType.Folder && node2.Type != SSCMVSIPNode.NodeType.Folder )
+						compareResult = string.Compare( node1.Text, node2.Text );
 					else
-						compareResult = ( nn1.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 ) - ( nn2.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 );
+						compareResult = ( node1.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 ) - ( node2.Type == SSCMVSIPNode.NodeType.Folder ? 0 : 1 );
 				}
 				else if ( _mode.Equals( "Change Type" ) )
 				{
-					compareResult = string.Compare( nn1.Text2, nn2.Text2 );
+					compareResult = string.Compare( node1.Text2, node2.Text2 );
 				}
 				else if ( _mode.Equals( "Folder" ) )
 				{
-					compareResult = string.Compare( nn1.Text3, nn2.Text3 );
+					compareResult = string.Compare( node1.Text3, node2.Text3 );
 				}
 				else if ( _mode.Equals( "Modified Time" ) )
 				{
-					System.DateTime time1 = nn1.Text4 == "" ? System.DateTime.MinValue : SSCMVSIPUtils.ConvertToDateTime( nn1.Text4 );
-					System.DateTime time2 = nn2.Text4 == "" ? System.DateTime.MinValue : SSCMVSIPUtils.ConvertToDateTime( nn2.Text4 );
+					System.DateTime time1 = node1.Text4 == "" ? System.DateTime.MinValue : SSCMVSIPUtils.ConvertToDateTime( node1.Text4 );
+					System.DateTime time2 = node2.Text4 == "" ? System.DateTime.MinValue : SSCMVSIPUtils.ConvertToDateTime( node2.Text4 );
 					compareResult = System.DateTime.Compare( time1, time2 );
 				}
 

@@ -85,9 +85,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             {
                 return true;
             }
-            foreach (SSCMVSIPNode tmp in node.Nodes)
+            foreach (SSCMVSIPNode child in node.Nodes)
             {
-                hasCheckChildren = DoesNodeHaveCheckedNodes(tmp);
+                hasCheckChildren = DoesNodeHaveCheckedNodes(child);
                 if (hasCheckChildren)
                 {
                     break;

@@ -19,7 +19,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         protected ReaderWriterLock _objectLock = new ReaderWriterLock();
 
         private SSCMVSIPFileStatus _statusFile = SSCMVSIPFileStatus.VSIP_STATUS_INVALID;
-        private SSCMVSIPControlStatus _statusControl = 0;
+        private SSCMVSIPControlStatus _statusControl = SSCMVSIPControlStatus.scsUncontrolled;
 
         public SSCMVSIPLockableCachedObject()
         {
@@ -37,7 +37,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
                     return _statusFile;
@@ -50,7 +50,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                 try
                 {
                     _statusFile = value;
@@ -66,7 +66,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
                     return _statusControl;
@@ -79,7 +79,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                 try
                 {
                     _statusControl = value;
@@ -166,7 +166,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
                     return _solutionName;
@@ -179,7 +179,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
 
                 try
                 {
@@ -196,7 +196,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -210,7 +210,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
            
                 try
                 {
@@ -228,7 +228,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                
                 try
                 {
@@ -242,7 +242,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                 
                 try
                 {
@@ -259,7 +259,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -273,7 +273,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
 
                 try
                 {
@@ -290,7 +290,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                
                 try
                 {
@@ -304,7 +304,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
 
                 try
                 {
@@ -416,7 +416,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                
                 try
                 {
@@ -430,7 +430,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                 
                 try
                 {
@@ -447,7 +447,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -461,7 +461,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                
                 try
                 {
@@ -478,7 +478,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -492,7 +492,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                 
                 try
                 {
@@ -509,7 +509,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -523,7 +523,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                
                 try
                 {
@@ -540,7 +540,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                
                 try
                 {
@@ -554,7 +554,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                
                 try
                 {
@@ -571,7 +571,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _objectLock.AcquireReaderLock(-1);
+                _objectLock.AcquireReaderLock(Timeout.Infinite);
                
                 try
                 {
@@ -585,7 +585,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _objectLock.AcquireWriterLock(-1);
+                _objectLock.AcquireWriterLock(Timeout.Infinite);
                
                 try
                 {
@@ -634,7 +634,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override void Add(Object key, Object value)
         {
-            _hashtableLock.AcquireWriterLock(-1);
+            _hashtableLock.AcquireWriterLock(Timeout.Infinite);
             
             try
             {
@@ -648,7 +648,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override void Clear()
         {
-            _hashtableLock.AcquireWriterLock(-1);
+            _hashtableLock.AcquireWriterLock(Timeout.Infinite);
             
             try
             {
@@ -664,8 +664,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _hashtableLock.AcquireReaderLock(-1);
-                _getsetValueLock.AcquireReaderLock(-1);
+                _hashtableLock.AcquireReaderLock(Timeout.Infinite);
+                _getsetValueLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -680,8 +680,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
             set
             {
-                _hashtableLock.AcquireReaderLock(-1);
-                _getsetValueLock.AcquireWriterLock(-1);
+                _hashtableLock.AcquireReaderLock(Timeout.Infinite);
+                _getsetValueLock.AcquireWriterLock(Timeout.Infinite);
 
                 try
                 {
@@ -697,7 +697,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override Object Clone()
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
             
             try
             {
@@ -711,7 +711,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override bool ContainsKey(Object key)
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
             
             try
             {
@@ -725,7 +725,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override bool ContainsValue(Object value)
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
             
             try
             {
@@ -739,7 +739,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override bool Contains(Object key)
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
            
             try
             {
@@ -753,7 +753,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override void CopyTo(Array array, int arrayIndex)
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
             
             try
             {
@@ -769,7 +769,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _hashtableLock.AcquireReaderLock(-1);
+                _hashtableLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -786,7 +786,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _hashtableLock.AcquireReaderLock(-1);
+                _hashtableLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -803,7 +803,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
         {
             get
             {
-                _hashtableLock.AcquireReaderLock(-1);
+                _hashtableLock.AcquireReaderLock(Timeout.Infinite);
                 
                 try
                 {
@@ -818,7 +818,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override IDictionaryEnumerator GetEnumerator()
         {
-            _hashtableLock.AcquireReaderLock(-1);
+            _hashtableLock.AcquireReaderLock(Timeout.Infinite);
             
             try
             {
@@ -832,7 +832,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public override void Remove(Object key)
         {
-            _hashtableLock.AcquireWriterLock(-1);
+            _hashtableLock.AcquireWriterLock(Timeout.Infinite);
             
             try
             {

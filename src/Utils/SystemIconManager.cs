@@ -58,15 +58,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
             Shell32.SHFILEINFO shfi = new Shell32.SHFILEINFO();
 
             // SHGFI_USEFILEATTRIBUTES tells shell to not access disk, just check file extension.  Since file does not actually exist.
-            uint flags = (uint)(Const.SHGFI_ICON | Const.SHGFI_USEFILEATTRIBUTES);
+            uint flags = Const.SHGFI_ICON | Const.SHGFI_USEFILEATTRIBUTES;
             if (linkOverlay == true)
-                flags += (uint)Const.SHGFI_LINKOVERLAY;
+                flags += Const.SHGFI_LINKOVERLAY;
 
             // Check the size specified for return.
             if (IconSize.Small == size)
-                flags += (uint)Const.SHGFI_SMALLICON;// include the small icon flag
+                flags += Const.SHGFI_SMALLICON;// include the small icon flag
             else
-                flags += (uint)Const.SHGFI_LARGEICON;// include the large icon flag
+                flags += Const.SHGFI_LARGEICON;// include the large icon flag
 
             Shell32.SHGetFileInfo(name, Const.FILE_ATTRIBUTE_NORMAL, ref shfi, (uint)Marshal.SizeOf(shfi), flags);
 
@@ -80,15 +80,15 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
 
         public static System.Drawing.Icon GetFolderIcon(IconSize size, FolderType folderType)
         {
-            uint flags = (uint)(Const.SHGFI_ICON | Const.SHGFI_USEFILEATTRIBUTES);
+            uint flags = Const.SHGFI_ICON | Const.SHGFI_USEFILEATTRIBUTES;
 
             if (FolderType.Open == folderType)
-                flags += (uint)Const.SHGFI_OPENICON;
+                flags += Const.SHGFI_OPENICON;
 
             if (IconSize.Small == size)
-                flags += (uint)Const.SHGFI_SMALLICON;
+                flags += Const.SHGFI_SMALLICON;
             else
-                flags += (uint)Const.SHGFI_LARGEICON;
+                flags += Const.SHGFI_LARGEICON;
 
             // Get the folder icon
             Shell32.SHFILEINFO shfi = new Shell32.SHFILEINFO();

@@ -214,7 +214,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
             bool bFirstNonSolutionFileProcessed = false;
             bool aNodeWasAdded = false;
 
-            List<SSCMVSIPNode> lazyLockItems = new List<SSCMVSIPNode>();
+            List<SSCMVSIPNode> initiallyUncheckedNodes = new List<SSCMVSIPNode>();
             bool ignoreFileSessionSetup = false;
 
             foreach (IVsHierarchy project in nodes.Keys) {
@@ -334,7 +334,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                 }
 
                                 if (!nodeIsLazyLock) {
-                                    SSCMVSIPListViewItem subitem = new SSCMVSIPListViewItem();
+                                    SSCMVSIPListViewItem fileItem = new SSCMVSIPListViewItem();
 
                                     SSCMVSIPNode node = new SSCMVSIPNode("");
                                     for (int fileCount = 0; fileCount < files.Count; fileCount++) {
@@ -342,18 +342,18 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
 
                                         if (!file.EndsWith(".MySCMServerInfo") && !_provider.isFileExcluded(file)) {
                                             if (fileCount > 0) {
-                                                subitem.AddChildFile(file);
+                                                fileItem.AddChildFile(file);
                                                 node.AddChildFile(file);
                                             } else {
                                                 String directoryPart = "";
                                                 String filePart = "";
                                                 _provider.GetDirectoryAndFileFromFilePathString(file, out directoryPart, out filePart);
 
-                                                subitem.Checked = true;
-                                                subitem.Text = filePart;
-                                                subitem.ImageIndex = (int)fileProperty;
+                                                fileItem.Checked = true;
+                                                fileItem.Text = filePart;
+                                                fileItem.ImageIndex = (int)fileProperty;
 
-                                                bool initiallyChecked = false;
+                                                bool initiallyUnchecked = false;
 
                                                 System.Windows.Forms.ListViewItem.ListViewSubItem subItem1 = new System.Windows.Forms.ListViewItem.ListViewSubItem();
 
@@ -363,7 +363,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                         case SSCMVSIPCommandType.cmdUndoCheckOut:
                                                             if (controlStatus == SSCMVSIPControlStatus.scsUncontrolled) {
                                                                 subItem1.Text = "Newly added file";
-                                                                subitem.FileIsNew = true;
+                                                                fileItem.FileIsNew = true;
 
                                                                 if (this.SolutionCache != null) {
                                                                     if (!ignoreFileSessionSetup && !solutionDir.Equals("")) {
@@ -372,8 +372,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                                     }
 
                                                                     if (this.SolutionCache.IgnoredFileManager.IsIgnoredName(filePart) || this.SolutionCache.IgnoredFileManager.IsIgnoredPath(directoryPart, projectRootAsString) || (ignoreFileSessionSetup && (this.SolutionCache.ShouldIgnorePath(file) || this.SolutionCache.ShouldIgnorePath(directoryPart)))) {
-                                                                        subitem.Checked = false;
-                                                                        initiallyChecked = true;
+                                                                        fileItem.Checked = false;
+                                                                        initiallyUnchecked = true;
                                                                     }
                                                                 }
                                                             } else {
@@ -384,7 +384,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                             subItem1.Text = "Get latest version of file";
                                                             break;
                                                     }
-                                                    subitem.SubItems.Add(subItem1);
+                                                    fileItem.SubItems.Add(subItem1);
                                                 }
                                                 System.Windows.Forms.ListViewItem.ListViewSubItem subItem2 = new System.Windows.Forms.ListViewItem.ListViewSubItem();
                                                 subItem2.Text = directoryPart;
@@ -394,12 +394,12 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                 System.Windows.Forms.ListViewItem.ListViewSubItem subItem3 = new System.Windows.Forms.ListViewItem.ListViewSubItem();
                                                 subItem3.Text = info.LastWriteTime.ToString();
 
-                                                subitem.SubItems.Add(subItem2);
-                                                subitem.SubItems.Add(subItem3);
-                                                subitem.Project = project;
+                                                fileItem.SubItems.Add(subItem2);
+                                                fileItem.SubItems.Add(subItem3);
+                                                fileItem.Project = project;
 
-                                                if (!listItems.Exists(subitem.CheckIfEqual)) {
-                                                    listItems.Add(subitem);
+                                                if (!listItems.Exists(fileItem.CheckIfEqual)) {
+                                                    listItems.Add(fileItem);
 
                                                     node.CheckState = CheckState.Checked;
                                                     node.Text = filePart;
@@ -413,9 +413,9 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                             if (controlStatus == SSCMVSIPControlStatus.scsUncontrolled) {
                                                                 node.Text2 = "Newly added file";
                                                                 node.Property = NodeProperty.Add;
-                                                                if (initiallyChecked) {
+                                                                if (initiallyUnchecked) {
                                                                     node.CheckState = CheckState.Unchecked;
-                                                                    lazyLockItems.Add(node);
+                                                                    initiallyUncheckedNodes.Add(node);
                                                                 }
                                                             } else {
                                                                 node.Text2 = "Content";
@@ -436,8 +436,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
                                                         Trace.WriteLine(e.ToString());
                                                     }
 
-                                                    subitem.TwinNode = node;
-                                                    node.TwinItem = subitem;
+                                                    fileItem.TwinNode = node;
+                                                    node.TwinItem = fileItem;
 
                                                     // NOTE: VSS needs to be special-cased when dealing with new files because files that are not checked out are no where to be seen because they are not on disk. In this
                                                     // scenario, we want to show the file not available stuff. Since Add only works with controlled items in VSS, there is no needed special case for it.
@@ -488,8 +488,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter {
             }
 
             // Update the check states of the parents of items that start unchecked.
-            foreach (SSCMVSIPNode root in lazyLockItems) {
-                SetCheckBoxStateOfParentNodes(root, root.CheckState);
+            foreach (SSCMVSIPNode node in initiallyUncheckedNodes) {
+                SetCheckBoxStateOfParentNodes(node, node.CheckState);
             }
 
             imageList.Images.Add(VSPackage.sortascend);

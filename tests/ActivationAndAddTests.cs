@@ -5,7 +5,7 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// J3 add to Surround SCM.
+    /// Add to Surround SCM.
     /// </summary>
     public class ActivationAndAddTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// J4 the Bind/Unbind settings dialog: bind, unbind, choose the repository, apply or cancel.
+    /// The Bind/Unbind settings dialog: bind, unbind, choose the repository, apply or cancel.
     /// </summary>
     public class BindUnbindSettingsTests
     {
@@ -96,7 +96,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J5 open a controlled solution from Surround, J6 add a project from Surround.
+    /// Open a controlled solution from Surround, add a project from Surround.
     /// </summary>
     public class OpenFromSurroundTests
     {

@@ -43,7 +43,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J11: files added to, removed from and renamed in a controlled project.
+    /// Files added to, removed from and renamed in a controlled project.
     /// </summary>
     public class TrackProjectFilesTests
     {
@@ -153,7 +153,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J23: excluding a file from Surround SCM and including it again; the repository's ignore list.
+    /// Excluding a file from Surround SCM and including it again; the repository's ignore list.
     /// </summary>
     public class ExcludeAndIgnoreTests
     {
@@ -210,7 +210,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J25: refreshing the status by hand, and in the background when the option is on.
+    /// Refreshing the status by hand, and in the background when the option is on.
     /// </summary>
     public class RefreshTests
     {

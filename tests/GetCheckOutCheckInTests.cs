@@ -18,7 +18,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public static bool Has(this List<string> lines, string start, string end) => lines.Any(line => line.StartsWith(start) && line.EndsWith(end));
     }
 
-    /// <summary>J7 get latest version: the Get dialog, recursive get, get everything on open.</summary>
+    /// <summary>Get latest version: the Get dialog, recursive get, get everything on open.</summary>
     public class GetLatestTests
     {
         [Fact]
@@ -78,7 +78,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J8 check out: the Check Out dialog, on edit and on save for each option, and its failure.</summary>
+    /// <summary>Check out: the Check Out dialog, on edit and on save for each option, and its failure.</summary>
     public class CheckOutTests
     {
         [Fact]
@@ -181,7 +181,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J9 check in: the Check In dialog with a comment and new files, keep checked out, on close, missing files.</summary>
+    /// <summary>Check in: the Check In dialog with a comment and new files, keep checked out, on close, missing files.</summary>
     public class CheckInTests
     {
         [Fact]
@@ -280,7 +280,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J10 undo check out.</summary>
+    /// <summary>Undo check out.</summary>
     public class UndoCheckOutTests
     {
         [Fact]
@@ -358,7 +358,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J29 batch operations: the batched commit's output per file, bulk delete.</summary>
+    /// <summary>Batch operations: the batched commit's output per file, bulk delete.</summary>
     public class BatchCommitAndBulkDeleteTests
     {
         [Fact]

@@ -17,8 +17,8 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public static string Status(Ide ide, int id) => ide.Run("status " + id).First(line => line.StartsWith(id + " "));
     }
 
-    /// <summary>J13 history, J14 differences, J15 annotate, J19 properties, J20 changelists, J21 show in Surround,
-    /// J22 launch the client: the client's window, printed by the client stand-in, for the selected item.</summary>
+    /// <summary>History, differences, annotate, properties, changelists, show in Surround,
+    /// launch the client: the client's window, printed by the client stand-in, for the selected item.</summary>
     public class ItemWindowTests
     {
         [Fact]
@@ -129,7 +129,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J12 label, J16 merge, J18 attach to an issue: they change the repository and print their outcome.</summary>
+    /// <summary>Label, merge, attach to an issue: they change the repository and print their outcome.</summary>
     public class LabelMergeAttachTests
     {
         [Fact]
@@ -188,7 +188,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J17 workflow states: the Change State menu built from the repository's workflow, and changing a state.</summary>
+    /// <summary>Workflow states: the Change State menu built from the repository's workflow, and changing a state.</summary>
     public class WorkflowStateTests
     {
         [Fact]
@@ -251,7 +251,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>The enabling rules the item commands rest on (S5).</summary>
+    /// <summary>The enabling rules the item commands rest on.</summary>
     public class ItemCommandRuleTests
     {
         static readonly int[] SingleItemCommands = { 264, 266, 267, 268, 275, 277 };

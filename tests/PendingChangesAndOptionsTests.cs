@@ -10,7 +10,7 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// Steps the tests of J24, J28 and J31-J33 share: a controlled demo solution, the Pending Changes window as its
+    /// Steps the tests of this file share: a controlled demo solution, the Pending Changes window as its
     /// user sees it, and the options page.
     /// </summary>
     internal static class Steps
@@ -71,7 +71,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         public static string CheckOut(Demo demo, string item) => Meta(demo, item).Split('\n').FirstOrDefault(line => line.StartsWith("out\t"));
     }
 
-    /// <summary>J24 the Pending Changes tool window.</summary>
+    /// <summary>The Pending Changes tool window.</summary>
     public class PendingChangesTests
     {
         [Fact]
@@ -208,7 +208,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J31 the options page (Tools > Options > Source Control > Environment Settings).</summary>
+    /// <summary>The options page (Tools > Options > Source Control > Environment Settings).</summary>
     public class OptionsPageTests
     {
         [Fact]
@@ -276,7 +276,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J28 advanced command options.</summary>
+    /// <summary>Advanced command options.</summary>
     public class AdvancedOptionsTests
     {
         [Fact]
@@ -322,7 +322,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J33 work disconnected.</summary>
+    /// <summary>Work disconnected.</summary>
     public class WorkDisconnectedTests
     {
         const string Title = "Surround SCM Connection Status";
@@ -378,7 +378,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
         }
     }
 
-    /// <summary>J32 the per-user options stream in the .suo.</summary>
+    /// <summary>The per-user options stream in the .suo.</summary>
     public class UserOptionsTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
 {
     /// <summary>
-    /// J1: switching the source-control provider.
+    /// Switching the source-control provider.
     /// </summary>
     public class ProviderSwitchTests
     {
@@ -39,7 +39,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J2: command-line builds.
+    /// Command-line builds.
     /// </summary>
     public class CommandLineBuildTests
     {
@@ -62,7 +62,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J26: the bindings kept in the .sln.
+    /// The bindings kept in the .sln.
     /// </summary>
     public class SolutionPersistenceTests
     {
@@ -95,7 +95,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J27: Solution Explorer glyphs and tooltips.
+    /// Solution Explorer glyphs and tooltips.
     /// </summary>
     public class GlyphTests
     {
@@ -136,7 +136,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J30: the "Surround SCM" output pane.
+    /// The "Surround SCM" output pane.
     /// </summary>
     public class OutputPaneTests
     {
@@ -163,7 +163,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter.Tests
     }
 
     /// <summary>
-    /// J34: closing and opening solutions.
+    /// Closing and opening solutions.
     /// </summary>
     public class SolutionLifecycleTests
     {

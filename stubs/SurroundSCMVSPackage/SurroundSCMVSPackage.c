@@ -4,9 +4,9 @@
  *
  * Instead of talking to a Surround SCM server it keeps a small file-based repository under the
  * folder named by $SSCM_REPO_ROOT, reads the answers the real client asks in dialogs from
- * $SSCM_REPO_ROOT/answers (key=value lines, else the defaults of the spec) and prints a plain text
+ * $SSCM_REPO_ROOT/answers (key=value lines, else the defaults) and prints a plain text
  * result where the real client shows a window. Only the 46 functions the package calls are
- * exported. The behaviour is specified in ../shared/spec/native.md (section numbers below).
+ * exported.
  */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -28,7 +28,7 @@
 typedef int32_t BOOL32; /* [MarshalAs(Bool)] bool: 4 bytes */
 typedef uint8_t BOOL8;  /* C# unsafe bool*: 1 byte */
 
-/* SSCMVSIPErrorCode values (src/SSCMVSIPDefines.cs), section 4.1 */
+/* SSCMVSIPErrorCode values (src/SSCMVSIPDefines.cs) */
 enum {
     CMD_OK = 0,
     CMD_NOT_ALLOWED = 5,
@@ -52,7 +52,7 @@ enum {
     CMD_NO_WORKFLOW = 237
 };
 
-/* SSCMVSIPFileStatus flags (src/SSCMVSIPAdapter.cs), section 4.2 */
+/* SSCMVSIPFileStatus flags (src/SSCMVSIPAdapter.cs) */
 enum {
     ST_CONTROLLED = 1,
     ST_OUTBYUSER = 2,
@@ -68,7 +68,7 @@ enum {
 #define OUT_MAX 255       /* text bytes for a StringBuilder(256) buffer (257 bytes with the NUL) */
 #define STATE_SLOT_MAX 39 /* a 40-byte name slot of VsipGetWorkflowStateInfos */
 
-/* The one static context (sections 2.3, 5.9): its address is handed out by VsipInitialize and
+/* The one static context: its address is handed out by VsipInitialize and
  * VsipResetProjectMappings, it is never freed and incoming context values are never read. */
 static struct sscm_context {
     pthread_mutex_t lock;
@@ -166,7 +166,7 @@ static void sb_fmt(sbuf *b, const char *fmt, ...)
     free(s);
 }
 
-/* a value inside a TAB-separated line: TAB, CR and LF are written as a space (5.2) */
+/* a value inside a TAB-separated line: TAB, CR and LF are written as a space */
 static void sb_field(sbuf *b, const char *s)
 {
     for (; s && *s; s++) {
@@ -176,7 +176,7 @@ static void sb_field(sbuf *b, const char *s)
 }
 
 /* Writes s into a caller's StringBuilder buffer: at most max bytes of text plus the NUL, never
- * splitting a UTF-8 sequence (2.1). */
+ * splitting a UTF-8 sequence. */
 static void put_text(char *dst, size_t max, const char *s)
 {
     if (!dst) return;
@@ -237,7 +237,7 @@ static char *read_file(const char *path, size_t *len)
     return b.p;
 }
 
-/* writes <path>.tmp and renames it over <path> (5.2, 5.8) */
+/* writes <path>.tmp and renames it over <path> */
 static int write_file(const char *path, const char *data, size_t len)
 {
     char *tmp = xfmt("%s.tmp", path);
@@ -341,7 +341,7 @@ static void free_list(char **v, int n)
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Paths (5.1)
+ * Paths
  * ------------------------------------------------------------------------------------------- */
 
 /* '\' -> '/', repeated '/' collapsed, '.' segments and a trailing '/' dropped.
@@ -402,7 +402,7 @@ static char *path_join(const char *a, const char *b)
 }
 
 /* "its folder" of a solution or project path: the path itself if it ends in a separator,
- * else its folder part (6.2) */
+ * else its folder part */
 static char *folder_of(const char *path)
 {
     int endsep;
@@ -414,7 +414,7 @@ static char *folder_of(const char *path)
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Root, answers, options (5.2, 5.6, 5.7)
+ * Root, answers, options
  * ------------------------------------------------------------------------------------------- */
 
 /* The root, created on first use with the default workflow and ignore files; NULL if unusable. */
@@ -492,7 +492,7 @@ static int option_on(const char *options, const char *key)
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Bindings (5.3)
+ * Bindings
  * ------------------------------------------------------------------------------------------- */
 
 typedef struct {
@@ -626,7 +626,7 @@ static int binds_resolve(const bindings *b, const char *folder, char **branch, c
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Records and meta (5.2, 5.4)
+ * Records and meta
  * ------------------------------------------------------------------------------------------- */
 
 typedef struct {
@@ -778,7 +778,7 @@ static int local_equals_version(const char *local, const char *rec, int v)
     return eq;
 }
 
-/* replaces a local file with version v of a record (5.8); parents are created */
+/* replaces a local file with version v of a record; parents are created */
 static int write_local_version(const char *local, const char *rec, int v)
 {
     size_t len = 0;
@@ -847,7 +847,7 @@ static char *fref_id(const fileref *f)
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Workflow and ignore (5.5)
+ * Workflow and ignore
  * ------------------------------------------------------------------------------------------- */
 
 typedef struct {
@@ -1000,7 +1000,7 @@ static void walk_all(const char *root, void (*branch_fn)(const char *, void *), 
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Text comparison (6.6): lines split on '\n', longest common subsequence
+ * Text comparison: lines split on '\n', longest common subsequence
  * ------------------------------------------------------------------------------------------- */
 
 typedef struct {
@@ -1208,7 +1208,7 @@ static int do_refresh_bind(const char *path, char *branch, char *repo)
     return CMD_OK;
 }
 
-/* The branch/repository choice of VsipBind steps 1-5 (6.2). Returns a code; on 0 *branch and
+/* The branch/repository choice of VsipBind. Returns a code; on 0 *branch and
  * *repo are set, *write tells whether the binding for *folder must be written. */
 static int choose_binding(const char *root, const bindings *b, const char *path, char **folder,
                           char **branch, char **repo, int *write)
@@ -1675,7 +1675,7 @@ static int do_workflow_state_infos(uint32_t wid, uint32_t n, uint32_t *ids, char
     for (uint32_t i = 0; r == CMD_OK && i < n; i++) {
         if (ids) ids[i] = w.v[i].id;
         if (tcounts) tcounts[i] = (uint32_t)w.v[i].ntargets;
-        if (names && names[i]) put_text(names[i], STATE_SLOT_MAX, w.v[i].name); /* in place (2.1) */
+        if (names && names[i]) put_text(names[i], STATE_SLOT_MAX, w.v[i].name); /* in place */
     }
     wf_free(&w);
     return r;
@@ -1846,7 +1846,7 @@ static int do_rename(const char *oldname, const char *newname)
     else {
         char *newrec = xfmt("%s/branches/%s/%s/%s,v", s.root, f.branch, f.repo, path_base(newlocal));
         if (ends_with(newlocal, ",v"))
-            r = CMD_NOT_ALLOWED; /* names ending in ,v are not supported (5.2) */
+            r = CMD_NOT_ALLOWED; /* names ending in ,v are not supported */
         else if (access(newrec, F_OK) == 0)
             r = CMD_RENAME_EXISTS;
         else if (rename(f.rec, newrec) != 0)
@@ -2503,14 +2503,14 @@ static int do_should_ignore(const char *path, BOOL8 *ignore)
     char *root = root_open();
     int hit = path_ignored(root, path);
     free(root);
-    if (ignore) *ignore = hit ? 1 : 0; /* one byte (2.1) */
+    if (ignore) *ignore = hit ? 1 : 0; /* one byte */
     return CMD_OK;
 }
 
 /* ---------------------------------------------------------------------------------------------
- * Exports: the 46 functions the package calls (section 3). Each locks the one mutex (2.5) and
+ * Exports: the 46 functions the package calls. Each locks the one mutex and
  * calls an internal function; exports never call one another. Context and window arguments are
- * ignored (2.3).
+ * ignored.
  * ------------------------------------------------------------------------------------------- */
 
 #define EXPORT __attribute__((visibility("default")))

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.VisualStudio.Shell.AsyncPackage (Microsoft.VisualStudio.Shell.15.0 17.14).
 // Services added with AddService are created on the calling thread, once; GetServiceAsync is always complete
-// and never switches threads; JoinableTaskFactory is the host's (spec/host.md §3.2, §4.2, §4.3).
+// and never switches threads; JoinableTaskFactory is the host's.
 using System;
 using System.Collections.Generic;
 using System.Threading;

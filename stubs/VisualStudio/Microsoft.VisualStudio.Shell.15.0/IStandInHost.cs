@@ -1,5 +1,5 @@
 // Stand-in contract, no counterpart in the Visual Studio SDK: what the stand-in IDE (stubs/VisualStudio/StandInIde)
-// hands the replacement Microsoft.VisualStudio.Shell.15.0 when it sites a package (spec/host.md §4.2).
+// hands the replacement Microsoft.VisualStudio.Shell.15.0 when it sites a package.
 using System;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Threading;

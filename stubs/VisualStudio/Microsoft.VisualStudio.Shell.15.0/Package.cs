@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.VisualStudio.Shell.Package (Microsoft.VisualStudio.Shell.15.0 17.14).
 // Holds the service lookup, the command dispatch through IOleCommandTarget and FindToolWindow; everything
-// else of the real class (IVsPackage, settings, toolbox, ...) is left out (spec/host.md §3.2, §4.2).
+// else of the real class (IVsPackage, settings, toolbox, ...) is left out.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;

@@ -2,7 +2,7 @@
 // (InstalledProductRegistration, PackageRegistration, ProvideLoadKey, ProvideMenuResource, ProvideToolWindow,
 // ProvideToolWindowVisibility, ProvideOptionPage, ProvideService, ProvideAutoLoad, ProvideSourceControlProvider)
 // and PackageAutoLoadFlags. Registration never runs here: each attribute holds only the constructor and the named
-// properties the package uses, so that reading the package type's attributes finds them (spec/host.md §3.4).
+// properties the package uses, so that reading the package type's attributes finds them.
 using System;
 
 namespace Microsoft.VisualStudio.Shell

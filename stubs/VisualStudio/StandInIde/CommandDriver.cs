@@ -1,6 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: menu command dispatch. As a click on a menu item does, it asks the
-// package's IOleCommandTarget for the command's status, then executes it by command set and id
-// (spec/host.md §5.12).
+// package's IOleCommandTarget for the command's status, then executes it by command set and id.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;

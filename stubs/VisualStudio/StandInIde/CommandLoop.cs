@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: the user. Typed commands on standard input take the place of Solution
 // Explorer clicks, menu clicks, editing and dialog answers; each prints its result lines, then `ok` or
-// `error: <message>` (spec/host.md §5.14).
+// `error: <message>`.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;

@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: the open documents (running document table and editors, reduced to a
 // path, pending text and a dirty flag) with query-edit before the first change and query-save before a save,
-// both asked of the active provider's IVsQueryEditQuerySave2 (spec/host.md §5.9).
+// both asked of the active provider's IVsQueryEditQuerySave2.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the user-options stream (OLE IStream) the solution hands a package,
-// over a MemoryStream (spec/host.md §5.11).
+// over a MemoryStream.
 using System;
 using System.IO;
 using Microsoft.VisualStudio.OLE.Interop;

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the open-document service (IVsUIShellOpenDocument), used by the
-// Pending Changes window's "Open", and the document window frames it hands out (spec/host.md §5.10).
+// Pending Changes window's "Open", and the document window frames it hands out.
 using System;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;

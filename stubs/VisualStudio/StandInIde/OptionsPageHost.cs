@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the Tools > Options dialog showing the package's one DialogPage,
-// with OK and Cancel (spec/host.md §5.10).
+// with OK and Cancel.
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for Visual Studio 2022's IDE part: the Output window (SVsOutputWindow) and its panes; `output` prints them
-// (spec/host.md §5.10).
+// Stand-in for Visual Studio 2022's IDE part: the Output window (SVsOutputWindow) and its panes; `output` prints them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: path handling. Visual Studio hands packages Windows paths; here the
 // real path with '/' turned into '\' goes out (MONO_IOMAP=all maps it back), and paths coming in may be in either
-// form. Paths compare without regard to case, as in Visual Studio (spec/host.md §5.2).
+// form. Paths compare without regard to case, as in Visual Studio.
 using System;
 using System.IO;
 

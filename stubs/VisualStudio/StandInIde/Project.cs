@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: a loaded project (what a C# project system gives the SCC package):
 // IVsHierarchy, IVsProject2 and IVsSccProject2 over the files of one project folder, with stable item ids and the
-// glyphs Solution Explorer shows (spec/host.md §5.5).
+// glyphs Solution Explorer shows.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,7 +52,7 @@ namespace VisualStudioStandIn
         public string UniqueName { get; }
         public Item RootItem { get; }
 
-        // The four SetSccLocation strings, kept in the .sln (§5.11), and whether the SCC manager registered it.
+        // The four SetSccLocation strings, kept in the .sln, and whether the SCC manager registered it.
         public string[] SccLocation = { "", "", "", "" };
         public bool Registered;
         public bool IsBound => SccLocation.Any(s => !string.IsNullOrEmpty(s));
@@ -330,7 +330,7 @@ namespace VisualStudioStandIn
         }
 
         // As Visual Studio's project systems (MPF ProjectNode) do: only stores the strings (into the .sln at once). The
-        // project registers with the SCC manager when it is loaded with a stored location (sequence B, CreateProject),
+        // project registers with the SCC manager when it is loaded with a stored location (CreateProject),
         // not here: the caller is the provider, which binds the project itself. A bound project counts as registered,
         // so that closing it unregisters it.
         public int SetSccLocation(string pszSccProjectName, string pszSccAuxPath, string pszSccLocalPath, string pszSccProvider)

@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: the property bag (OLE IPropertyBag) the solution hands a package for its
 // solution properties. Values are strings kept verbatim; reading a missing name throws ArgumentException
-// (E_INVALIDARG), which the package relies on (spec/host.md §5.11).
+// (E_INVALIDARG), which the package relies on.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

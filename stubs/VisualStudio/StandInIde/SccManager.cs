@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: the source-control manager (IVsRegisterScciProvider): activation of the
 // provider, routing of project registrations to it, and the glyph, tooltip and query-edit/query-save calls that
-// go to the active provider only (spec/host.md §5.6).
+// go to the active provider only.
 using System;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the selection service (SVsShellMonitorSelection) and the multiple
-// selection Solution Explorer hands out (IVsMultiItemSelect) (spec/host.md §5.7).
+// selection Solution Explorer hands out (IVsMultiItemSelect).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the activity log (SVsActivityLog, written to standard error here) and
-// the command line (SVsAppCommandLine: /name or /name:value after the solution folder) (spec/host.md §5.3).
+// the command line (SVsAppCommandLine: /name or /name:value after the solution folder).
 using System;
 using System.Collections.Generic;
 using System.IO;

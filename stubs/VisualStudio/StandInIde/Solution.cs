@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the solution (SVsSolution): IVsSolution and the solution node's
-// IVsHierarchy, one object for the life of the IDE; open and close change its state (spec/host.md §5.4).
+// IVsHierarchy, one object for the life of the IDE; open and close change its state.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: solution loading. Instead of parsing a .sln and its project files,
 // the solution is built from a folder: one *.sln, and one sub-folder per project holding exactly one *proj file;
-// everything else under a project folder is its content (spec/host.md §5.2).
+// everything else under a project folder is its content.
 using System;
 using System.Collections.Generic;
 using System.IO;

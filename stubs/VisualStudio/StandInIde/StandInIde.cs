@@ -1,6 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: the shell itself (devenv): the UI thread and start-up, the service
-// table, loading and siting the package (IStandInHost), and the solution open, close and provider-switch sequences
-// (spec/host.md §5.1, §5.3, §5.13).
+// table, loading and siting the package (IStandInHost), and the solution open, close and provider-switch sequences.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,7 +125,7 @@ namespace VisualStudioStandIn
             return 0;
         }
 
-        // Sequence A: create the package, site it and run its initialization on the UI thread.
+        // Create the package, site it and run its initialization on the UI thread.
         private void LoadPackage()
         {
             try
@@ -222,7 +221,7 @@ namespace VisualStudioStandIn
             }
         }
 
-        // ---- sequence B: open a solution folder (closing the open solution first) ----
+        // ---- open a solution folder (closing the open solution first) ----
 
         internal bool OpenSolution(string folder)
         {
@@ -337,7 +336,7 @@ namespace VisualStudioStandIn
             return saved;
         }
 
-        // ---- sequence G: close the solution; false when vetoed ----
+        // ---- close the solution; false when vetoed ----
 
         internal bool CloseSolution()
         {
@@ -390,7 +389,7 @@ namespace VisualStudioStandIn
             return true;
         }
 
-        // ---- sequence H: `scc off` / `scc on` ----
+        // ---- `scc off` / `scc on` ----
 
         internal string SwitchProvider(bool on)
         {

@@ -1,5 +1,5 @@
 // Stand-in for Visual Studio 2022's IDE part: a tool-window frame (IVsWindowFrame) around a package's
-// ToolWindowPane: here a top-level WinForms form holding the pane's control (spec/host.md §5.10).
+// ToolWindowPane: here a top-level WinForms form holding the pane's control.
 using System;
 using System.Windows.Forms;
 using Microsoft.VisualStudio;

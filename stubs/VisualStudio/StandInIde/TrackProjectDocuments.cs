@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio 2022's IDE part: project document tracking (SVsTrackProjectDocuments). Here the IDE's
 // own file commands (add, rename, remove) fan the query and after events out to the advised sinks, as a project
-// system's calls through IVsTrackProjectDocuments2 would (spec/host.md §5.8).
+// system's calls through IVsTrackProjectDocuments2 would.
 using System;
 using System.Collections.Generic;
 using System.IO;

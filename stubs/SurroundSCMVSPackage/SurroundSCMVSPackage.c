@@ -52,7 +52,7 @@ enum {
     CMD_NO_WORKFLOW = 237
 };
 
-/* SSCMVSIPFileStatus flags (src/SSCMVSIPAdapter.cs) */
+/* SSCMVSIPFileStatus flags (src/SSCMVSIPFileStatus.cs) */
 enum {
     ST_CONTROLLED = 1,
     ST_OUTBYUSER = 2,

@@ -3713,7 +3713,7 @@ namespace Alrelia.SurroundSCM.VSIPAdapter
                     IntPtr ptr = new IntPtr();
                     System.Guid tempGuid = new System.Guid();
                     if (solution.CreateProject(ref guidPropTag, path, path, name, flags,
-                        ref tempGuid, out ptr).Equals((int)SSCMVSIPErrorCode.cmdStat_OK))
+                        ref tempGuid, out ptr).Equals(VSConstants.S_OK))
                     {
                         bOpenedProject = true;
                         List<String> filesToGet = new List<string>();
